@@ -1,0 +1,46 @@
+using Evritor.FirmwareManagementTool.ViewModels;
+using System.Windows;
+
+namespace Evritor.FirmwareManagementTool.ViewComponents
+{
+    /// <summary>
+    /// Interaction logic for NewCommsConfigPassword.xaml
+    /// </summary>
+    public partial class NewCommsConfigPassword : Window
+    {
+        NewCommsConfigPasswordViewModel _newCommsConfigPasswordViewModel;
+
+        /// <summary>
+        /// The view model gets this window before becoming the DataContext, so it holds a reference
+        /// back to the dialog as soon as bindings attach.
+        /// </summary>
+        public NewCommsConfigPassword()
+        {
+            InitializeComponent();
+
+            _newCommsConfigPasswordViewModel = new NewCommsConfigPasswordViewModel();
+            _newCommsConfigPasswordViewModel.MainContentNewCommsConfigPassword = this;
+            DataContext = _newCommsConfigPasswordViewModel;
+
+        }
+        /// <summary>
+        /// Returns the instance the bindings edit, not a copy of its state.
+        /// </summary>
+        public NewCommsConfigPasswordViewModel GetNewCommsConfigPasswordViewModelInstance()
+        {
+            return _newCommsConfigPasswordViewModel;
+        }
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+        /// <summary>
+        /// Despite its name, this closes this password dialog. It lets code holding the window
+        /// close it.
+        /// </summary>
+        public void CloseLoginWindow()
+        {
+            Close();
+        }
+    }
+}
