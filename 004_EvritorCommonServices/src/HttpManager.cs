@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 
-using EvritorUpgradeUtility;
 using Evritor.UpgradeUtility;
 
 namespace Evritor.CommonServices

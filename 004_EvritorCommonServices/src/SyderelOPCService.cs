@@ -32,6 +32,18 @@ namespace Evritor.CommonServices
         bool _deviceInitiallyLoaded = false;
        #endregion
 
+        /// <summary>
+        /// Throws when the OPC server's COM class cannot be created; the plug-ins catch that.
+        /// </summary>
+        public SyderelOPCService()
+        {
+            sourceFilename = "SyderelOPCService.cs";
+            syderelOPCManager = new ZalviZa.SyderelOPCManager();
+            syderelOPCManager.SyderelOPCOnLogUpdate += OnLogUpdateSyderelOPCserver;
+            httpManager = new HttpManager();
+            unPackandVerifyUpgrades = new UnPackAndVerifyUpgrades();
+        }
+
         #region Event declaration
         public event SyderelOPCOnLogUpdateEventHandler SyderelOPCOnLogUpdateEvent;
         private void OnLogUpdateSyderelOPCserver(string Description)
