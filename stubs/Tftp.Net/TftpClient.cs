@@ -62,7 +62,7 @@ namespace Tftp.Net
     /// </summary>
     internal class UploadTransfer : ITftpTransfer
     {
-        private const int Timeout = 2000, Retries = 5;
+        private const int Timeout = 2000, Retries = 3;
         private const ushort WRQ = 2, DATA = 3, ACK = 4, ERROR = 5, OACK = 6;
         private readonly IPEndPoint server;
         private readonly string filename;

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Evritor.CommonServices;
+using Evritor.DeviceDiscovery;
+using Evritor.DeviceStandIn;
+using Xunit;
+
+namespace Evritor.Tests
+{
+    /// <summary>One device stand-in on 127.0.0.2 for every test of this class.</summary>
+    public class StandInFixture : IDisposable
+    {
+        public readonly Device Device;
+
+        public StandInFixture()
+        {
+            Device = new Device { Address = "127.0.0.2", TypeId = "E1A1", Serial = "1234567", Boot = "V5.04.071", Firmware = "V4.13", DeviceVersion = "V4.13", Mode = "operating", HostName = "epack-1", Folder = Directory.CreateTempSubdirectory().FullName };
+            Device.Start();
+        }
+
+        public void Dispose()
+        {
+            Device.Dispose();
+        }
+    }
+
+    public class DeviceTests : IClassFixture<StandInFixture>
+    {
+        private readonly Device device;
+
+        public DeviceTests(StandInFixture fixture)
+        {
+            device = fixture.Device;
+            device.Mode = "operating";
+        }
+
+        /// <summary>Runs a scan as NetworkScanningViewModel drives it and gathers what it reports.</summary>
+        private static (List<ScanEvritorDeviceInfoUpdate> devices, List<string> messages) Scan(string from, string to, Action<NetworkScanning> whileRunning = null)
+        {
+            var devices = new List<ScanEvritorDeviceInfoUpdate>();
+            var messages = new List<string>();
+            var done = new ManualResetEventSlim();
+            var pinging = new ManualResetEventSlim();
+            var scanning = new NetworkScanning();
+            scanning.networkScanningPingInfoEvent += info => { lock (messages) messages.Add(info.ProgressInfo); if (info.ProgressInfo.StartsWith("Pinging")) pinging.Set(); if (info.ProgressInfo.EndsWith("Aborted")) done.Set(); };
+            scanning.networkScanningModbusInfoEvent += info => { };
+            scanning.networkScanningEvritorDeviceInfoEvent += info =>
+            {
+                lock (messages) messages.Add(info.ProgressInfo);
+                if (info.deviceStatus != null && info.ScanStatus != string.Empty)
+                    devices.Add(new ScanEvritorDeviceInfoUpdate { deviceStatus = info.deviceStatus, HostName = info.HostName, ipaddress = info.ipaddress });
+                if (info.ProgressInfo == "Evritor devices scanning completed.")
+                    done.Set();
+            };
+            scanning.OnScanAction(from, to, "1000");
+            scanning.OnModbusScanAction();
+            if (whileRunning != null && pinging.Wait(TimeSpan.FromSeconds(10)))
+                whileRunning(scanning);
+            Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
+            return (devices, messages);
+        }
+
+        [Fact]
+        public void NetworkScanReportsTheDeviceInItsRange()
+        {
+            var (devices, messages) = Scan("127.0.0.2", "127.0.0.3");
+            ScanEvritorDeviceInfoUpdate found = Assert.Single(devices);
+            Assert.Equal("127.0.0.2", found.ipaddress);
+            Assert.Equal("epack-1", found.HostName);
+            Assert.Equal("1234567", found.deviceStatus.status.sn);
+            Assert.Equal("E1A1", found.deviceStatus.status.deviceID);
+            Assert.Equal("V4.13", found.deviceStatus.version.device);
+            Assert.Equal("V5.04.071", found.deviceStatus.version.boot);
+        }
+
+        [Fact]
+        public void NetworkScanOfAnEmptyRangeCompletesWithNoDevice()
+        {
+            var (devices, messages) = Scan("127.0.0.5", "127.0.0.6");
+            Assert.Empty(devices);
+            Assert.Contains("Evritor devices scanning completed.", messages);
+        }
+
+        [Fact]
+        public void CancelStopsTheScan()
+        {
+            var (devices, messages) = Scan("127.0.1.1", "127.0.1.254", scanning => scanning.CancelNetworkScanning());
+            Assert.Contains("Scan using Ping Mechanism Aborted", messages);
+            Assert.DoesNotContain("Evritor devices scanning completed.", messages);
+        }
+
+        [Fact]
+        public void DeviceStatusIsReadOverHttp()
+        {
+            var http = new HttpManager();
+            Evritor.CommonServices.DeviceStatus status = http.GetDeviceStatus("127.0.0.2");
+            Assert.Equal("1234567", status.status.sn);
+            Assert.Equal("V4.13", status.version.firmware);
+            Assert.Null(http.GetDeviceStatusWithAutoRetries("127.0.0.9"));
+            Assert.False(http.IsDeviceInFUPMode("127.0.0.2"));
+            device.Mode = "fup";
+            Assert.True(http.IsDeviceInFUPMode("127.0.0.2"));
+            Assert.False(http.IsDeviceInConfigMode("127.0.0.2"));
+            device.Mode = "config";
+            Assert.True(http.IsDeviceInConfigMode("127.0.0.2"));
+            Assert.False(http.IsTheFirmwareBad("firmware", "127.0.0.2"));
+            device.Firmware = "bad";
+            Assert.True(http.IsTheFirmwareBad("firmware", "127.0.0.2"));
+            device.Firmware = "V4.13";
+
+            ScanEvritorDeviceInfoUpdate scan = new EvritorDeviceScanning().PeformEvritorDeviceNetworkScan("127.0.0.2");
+            Assert.Equal("epack-1", scan.HostName);
+            Assert.Equal("E1A1", scan.deviceStatus.status.deviceID);
+            Assert.Null(new EvritorDeviceScanning().PeformEvritorDeviceNetworkScan("127.0.0.9"));
+        }
+
+        [Fact]
+        public void ResetAndBootUploadReachTheDevice()
+        {
+            var http = new HttpManager();
+            int resets = device.Resets;
+            Assert.True(http.ResetInstrument("127.0.0.2"));
+            Assert.Equal(resets + 1, device.Resets);
+
+            string boot = Path.Combine(Directory.CreateTempSubdirectory().FullName, "BOOT.fup");
+            byte[] content = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(boot, content);
+            Assert.True(http.UploadBootFileToDevice("127.0.0.2", boot));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(device.Folder, "BOOT.fup")));
+        }
+
+        [Fact]
+        public void FirmwareFilesAreSentOverTftp()
+        {
+            string package = Directory.CreateTempSubdirectory().FullName;
+            byte[] firmware = Enumerable.Range(0, 128 * 600 + 17).Select(i => (byte)(i * 13)).ToArray();
+            byte[] deviceFile = Enumerable.Range(0, 128 * 3).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(Path.Combine(package, "fw.bin"), firmware);
+            File.WriteAllBytes(Path.Combine(package, "dev.bin"), deviceFile);
+            new UserConfigSettings { TftpRetryWaitTime = "1" };
+            var tftp = new TftpManager();
+
+            Assert.True(tftp.DoTFTPUpgrade(package, "firmware", "127.0.0.2", "fw.bin"));
+            Assert.Equal(firmware, File.ReadAllBytes(Path.Combine(device.Folder, "iap.app")));
+            Assert.True(tftp.DoTFTPUpgrade(package, "device", "127.0.0.2", "dev.bin"));
+            Assert.Equal(deviceFile, File.ReadAllBytes(Path.Combine(device.Folder, "epack.app")));
+
+            Assert.False(tftp.DoTFTPUpgrade(package, "firmware", "127.0.0.9", "fw.bin"));
+        }
+    }
+}
