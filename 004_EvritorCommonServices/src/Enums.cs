@@ -15,6 +15,24 @@ namespace Evritor.CommonServices {
         RestoreConfig = 0,  
         DefaultConfig = 1,    
         UploadNewConfig = 2, 
+        /// <summary>
+        /// The row's clone file is loaded into the device: the same choice as UploadNewConfig.
+        /// </summary>
+        CreateNewClone = UploadNewConfig,
+        CLONEDEVICE = UploadNewConfig,
+        /// <summary>
+        /// EPack Lite: the configuration stays in the device.
+        /// </summary>
+        ConfIN = 3,
+        /// <summary>
+        /// The family has no clone options (EPC2000, Mini8, 3500).
+        /// </summary>
+        NA = 4,
+        /// <summary>
+        /// No option chosen yet; for a device found in upgrade mode the user is asked.
+        /// </summary>
+        NONE = 5,
+        Select = NONE,
     }
     #endregion
 
