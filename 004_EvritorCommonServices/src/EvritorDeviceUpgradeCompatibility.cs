@@ -141,6 +141,55 @@ namespace Evritor.CommonServices
         }
 
         /// <summary>
+        /// The rules above for one listed device, saying why a package does not fit. With
+        /// checkFamilyOnly, or for a device waiting in its upgrade loader (whose version is not its
+        /// firmware's), only the family decides; a device in its boot loader needs the boot
+        /// upgrade first. A device too old for the package's major version needs the boot upgrade
+        /// first too.
+        /// </summary>
+        public bool IstheDeviceVersionandUPFFileCompatible(FirmwareUpgradeData item, IniFileAvailableUpgradeData iniFile, bool checkFamilyOnly,
+            bool isDeviceInUpgradeMode, ref string errorMessage, ref bool bootUpgradeRequiredFirst)
+        {
+            bootUpgradeRequiredFirst = false;
+            bool isLite = item.DeviceTypeID.Contains("E1B1") || item.DeviceTypeID.Contains("E1C1");
+            if (isLite ? !IsThEPackLiteDeviceAndIniFileCompatible(item, iniFile) : item.DeviceInfo.Type != iniFile.DeviceType)
+            {
+                errorMessage = "Incompatible device type";
+                return false;
+            }
+            if (isDeviceInUpgradeMode || checkFamilyOnly)
+            {
+                bootUpgradeRequiredFirst = isDeviceInUpgradeMode && item.DeviceInfo.isDeviceFirmwareInBootUpgrade;
+                return true;
+            }
+            if (IstheDeviceVersionandUPFFileCompatible(item, iniFile))
+            {
+                return true;
+            }
+            UnPackAndVerifyUpgrades versions = new UnPackAndVerifyUpgrades();
+            if (versions.GetMajorVersionNumber(item.DeviceInfo.FW) < versions.GetMajorVersionNumber(iniFile.DeviceVersion))
+            {
+                bootUpgradeRequiredFirst = true;
+                errorMessage = "Boot upgrade required before upgrading to " + iniFile.DeviceVersion;
+            }
+            else
+            {
+                errorMessage = "Downgrade to " + iniFile.DeviceVersion + " not allowed";
+            }
+            return false;
+        }
+
+        public bool IsEPackTypeProductFamily(FirmwareUpgradeData item)
+        {
+            return item.DeviceTypeForUpgradePlugin == "EPack";
+        }
+
+        public bool IsEPackLiteTypeProductFamily(FirmwareUpgradeData item)
+        {
+            return item.DeviceTypeForUpgradePlugin == "EPackLite";
+        }
+
+        /// <summary>
         /// Accepts both spellings of each Lite type name. E1B1 pairs with the two-phase names and
         /// E1C1 with the three-phase names; anything else gives false.
         /// </summary>

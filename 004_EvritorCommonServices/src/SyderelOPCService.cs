@@ -745,6 +745,34 @@ namespace Evritor.CommonServices
                 LogManager.WriteMessage("Error while reloading the addressspace");
             }
         }
+        /// <summary>
+        /// Starts the configuration suite's password-setup tool (the program that the
+        /// "iDevPWSetupPath" setting names) for the devices given as "/ipaddress a /ipaddress b"
+        /// with their Modbus slave address, and waits for it. With a new password the tool sets it
+        /// and exits. True when the tool ran and ended without error.
+        /// </summary>
+        public bool LaunchiDevPWSetup(string ipAddresses, string modbusSlave, string newPassword = "")
+        {
+            try
+            {
+                string arguments = ipAddresses.Trim();
+                if (!string.IsNullOrEmpty(modbusSlave))
+                    arguments += " /slaveaddress " + modbusSlave;
+                if (!string.IsNullOrEmpty(newPassword))
+                    arguments += " /setpassword " + newPassword + " /exit";
+                using (var process = System.Diagnostics.Process.Start(ConfigurationManager.AppSettings["iDevPWSetupPath"] ?? "iDevPWSetup.exe", arguments))
+                {
+                    process.WaitForExit();
+                    return process.ExitCode == 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.WriteMessage("Could not start the password setup tool: " + ex.Message);
+                return false;
+            }
+        }
+
         public string GetOPCroot()
         {
             return this._opcroot;

@@ -293,6 +293,44 @@ namespace Evritor.CommonServices
         }
 
         /// <summary>
+        /// The major and minor version digits read as hex, as devices report their version:
+        /// "V6.01" and "V601" give 0x601. Gives 0 when the string holds no digits.
+        /// </summary>
+        public int GetHexMajorMinorVersion(string version)
+        {
+            try
+            {
+                string strVersion = version;
+                if (strVersion.Contains("."))
+                {
+                    var parts = strVersion.Split('.');
+                    strVersion = parts[0] + parts[1];
+                }
+                return int.Parse(Regex.Match(strVersion, @"\d+").Value, System.Globalization.NumberStyles.HexNumber);
+            }
+            catch (Exception)
+            {
+                LogManager.WriteMessage("Error in GetHexMajorMinorVersion() while parsing " + version);
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// A boot upgrade package has major version 0, such as "V0.61".
+        /// </summary>
+        public bool IsVersionABootUpgradeFile(string version)
+        {
+            try
+            {
+                return GetMajorVersionNumber(version) == 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Function extracts the Major version number from the version string
         /// </summary>
         /// <param name="devVersion">Device version as well as ipu version</param>

@@ -131,6 +131,89 @@ namespace Evritor.CommonServices
                 Notify("DeviceTypeAndVersion");
             }
         }
+
+        /// <summary>
+        /// The software version as the device reports it in hex, e.g. 0x0413 for V4.13. A device
+        /// in its boot loader reports no major version: (FWNumeric &amp; 0xFF00) == 0.
+        /// </summary>
+        public int FWNumeric { get; set; }
+
+        /// <summary>
+        /// "1" when the device's comms configuration password is set, as discovery reports it.
+        /// </summary>
+        public string PWSet
+        {
+            get { return this._pwSet; }
+            set
+            {
+                this._pwSet = value;
+                Notify("PWSet", "bPWSet");
+            }
+        }
+
+        public bool bPWSet
+        {
+            get { return this._pwSet == "1"; }
+        }
+
+        /// <summary>
+        /// What the device is missing for the OPC route: its comms configuration password when
+        /// it has one set, else its passcode.
+        /// </summary>
+        public string DisplayPasswordPasscodeText
+        {
+            get { return bPWSet ? "Comms Config Password Not Entered" : "Passcode Not Entered"; }
+        }
+
+        public bool isDeviceFirmwareInBootUpgrade
+        {
+            get { return (FWNumeric & 0xFF00) == 0; }
+        }
+
+        public void UpdateDeviceTypeAndVersion()
+        {
+            DeviceTypeAndVersion = Type + " " + FW;
+        }
+
+        /// <summary>
+        /// The same device: the same serial number at the same address.
+        /// </summary>
+        public bool IsEqual(DeviceInfo other)
+        {
+            return other != null && other.SerialNumber == SerialNumber && other.IP == IP;
+        }
+
+        /// <summary>
+        /// The device's network is configured for PROFINET, as its hardware or description
+        /// reports.
+        /// </summary>
+        public bool DoesDeviceRequirePROFINETNetworkWarning()
+        {
+            return Mentions("PROFINET");
+        }
+
+        /// <summary>
+        /// A PROFINET device whose address was given by DCP as a temporary one.
+        /// </summary>
+        public bool IsDeviceConfiguredWithProfinetTemporaryDCPIPAddress()
+        {
+            return DoesDeviceRequirePROFINETNetworkWarning() && Mentions("TEMPORARY");
+        }
+
+        /// <summary>
+        /// Configured for DHCP but holding a self-assigned link-local address (169.254.x.x).
+        /// </summary>
+        public bool DoesDeviceRequireDHCPLinkLocalNetworkWarning()
+        {
+            return IP != null && IP.StartsWith("169.254.");
+        }
+
+        private bool Mentions(string word)
+        {
+            return (HW + " " + Description).ToUpperInvariant().Contains(word);
+        }
+
+        string _pwSet;
     }
 
     /// <summary>
@@ -487,8 +570,120 @@ namespace Evritor.CommonServices
             set
             {
                 _enableDisableGridRowDetailsCloneFileBrowseButton = value;
-                Notify("EnableDisableGridRowDetailsCloneFileBrowseButton");
+                Notify("EnableDisableGridRowDetailsCloneFileBrowseButton", "EnableGridRowDetailsCloneFileBrowseButton");
             }
+        }
+        public bool EnableGridRowDetailsCloneFileBrowseButton
+        {
+            get { return EnableDisableGridRowDetailsCloneFileBrowseButton; }
+            set { EnableDisableGridRowDetailsCloneFileBrowseButton = value; }
+        }
+
+        /// <summary>
+        /// The package's device version in hex, e.g. 0x601 for V6.01.
+        /// </summary>
+        public int VersionToUpgradeHex { get; set; }
+        public string firmwareupfFilePath { get; set; }
+        public string NewCommsConfigPassword { get; set; }
+        /// <summary>
+        /// Set while an upgrade runs on this row, so that its options cannot change.
+        /// </summary>
+        public bool DisableChangesWhilePerformingUpgrade { get; set; }
+
+        /// <summary>
+        /// The device announces the upgrade service rather than Modbus: it waits in its firmware
+        /// upgrade (or boot) loader.
+        /// </summary>
+        public bool IsInFirmwareUpgradeMode()
+        {
+            return BonjourService != null && BonjourService.Contains("_upgevritor");
+        }
+
+        /// <summary>
+        /// The clone options apply to the families that keep a clone (EPack, EPC2000); the others
+        /// hold ConfIN or NA and their combobox stays disabled. The browse button follows the
+        /// choice of a new clone file.
+        /// </summary>
+        public void UpdateCloneConfigOptionsCombobox()
+        {
+            EnableDisableConfigOptionsCombobox = ConfigOptions != ConfigOptions.ConfIN && ConfigOptions != ConfigOptions.NA && !DisableChangesWhilePerformingUpgrade;
+            EnableDisableGridRowDetailsCloneFileBrowseButton = ConfigOptions == ConfigOptions.UploadNewConfig && !DisableChangesWhilePerformingUpgrade;
+        }
+
+        /// <summary>
+        /// A choice the row's family does not offer goes back to the family's default.
+        /// </summary>
+        public void CheckCloneCloneOptionIsValid()
+        {
+            bool valid = DeviceTypeForUpgradePlugin == "EPackLite" ? ConfigOptions == ConfigOptions.ConfIN
+                : DeviceTypeForUpgradePlugin == "Mini8" || DeviceTypeForUpgradePlugin == "3500" ? ConfigOptions == ConfigOptions.NA
+                : ConfigOptions != ConfigOptions.ConfIN && (ConfigOptions != ConfigOptions.NA || DeviceTypeForUpgradePlugin == "EPC2000");
+            if (!valid)
+            {
+                ConfigOptions = DefaultConfigOptions();
+            }
+            UpdateCloneConfigOptionsCombobox();
+        }
+
+        private ConfigOptions DefaultConfigOptions()
+        {
+            if (DeviceTypeForUpgradePlugin == "EPackLite")
+                return ConfigOptions.ConfIN;
+            if (DeviceTypeForUpgradePlugin == "EPC2000" || DeviceTypeForUpgradePlugin == "Mini8" || DeviceTypeForUpgradePlugin == "3500")
+                return ConfigOptions.NA;
+            return ConfigOptions.RestoreConfig;
+        }
+
+        /// <summary>
+        /// Sets the row up to load only a new clone file: true for the families that keep a clone
+        /// (EPack, EPC2000), false for the others, which are left unchanged.
+        /// </summary>
+        public bool EnablePerformLoadNewCloneFileOnlyOption()
+        {
+            if (DeviceTypeForUpgradePlugin != "EPack" && DeviceTypeForUpgradePlugin != "EPC2000")
+            {
+                return false;
+            }
+            ConfigOptions = ConfigOptions.UploadNewConfig;
+            EnableDisableGridRowEditing = false;
+            EnableDisableConfigOptionsCombobox = false;
+            EnableDisableGridRowDetailsCloneFileBrowseButton = true;
+            return true;
+        }
+
+        /// <summary>
+        /// Leaves the load-new-clone-only setup; with resetConfigOption the row's option goes back
+        /// to its family's default.
+        /// </summary>
+        public void DisablePerformLoadNewCloneFileOnlyOption(bool resetConfigOption)
+        {
+            if (resetConfigOption)
+            {
+                ConfigOptions = DefaultConfigOptions();
+            }
+            EnableDisableGridRowEditing = true;
+            UpdateCloneConfigOptionsCombobox();
+        }
+
+        public void AppendLogItems(string logItem)
+        {
+            LogItems += logItem + Environment.NewLine;
+        }
+
+        public void DisableAllBeforeStartingUpgradeOperation()
+        {
+            DisableChangesWhilePerformingUpgrade = true;
+            EnableSelectForUpgrade = false;
+            EnableDisableGridRowEditing = false;
+            UpdateCloneConfigOptionsCombobox();
+        }
+
+        public void ReenableAllAfterEndOfUpgradeOperation()
+        {
+            DisableChangesWhilePerformingUpgrade = false;
+            EnableSelectForUpgrade = true;
+            EnableDisableGridRowEditing = true;
+            UpdateCloneConfigOptionsCombobox();
         }
         public bool DataGridRowDetailsExpand
         {

@@ -19,6 +19,7 @@ namespace Evritor.DeviceStandIn
     public class Device : IDisposable
     {
         public string Address, TypeId, Serial, Boot, Firmware, DeviceVersion, Mode, HostName, Folder;
+        /// <summary>The software version in hex as the device reports it; by default the device version's digits ("V4.13" gives "0413").</summary>
         public string VendorId = "341", HardwareVersion = "1", SoftwareVersion;
         /// <summary>Number of /resetinstrument requests received.</summary>
         public int Resets;
@@ -108,7 +109,7 @@ namespace Evritor.DeviceStandIn
                 string body;
                 if (path == "/status")
                     body = "{\"status\":{\"mode\":\"" + Mode + "\",\"sn\":\"" + Serial + "\",\"vendorID\":\"" + VendorId + "\",\"deviceID\":\"" + TypeId + "\"}," +
-                           "\"version\":{\"boot\":\"" + Boot + "\",\"firmware\":\"" + Firmware + "\",\"device\":\"" + DeviceVersion + "\",\"HWversion\":\"" + HardwareVersion + "\",\"SWversion\":\"" + (SoftwareVersion ?? DeviceVersion) + "\"}}";
+                           "\"version\":{\"boot\":\"" + Boot + "\",\"firmware\":\"" + Firmware + "\",\"device\":\"" + DeviceVersion + "\",\"HWversion\":\"" + HardwareVersion + "\",\"SWversion\":\"" + (SoftwareVersion ?? new string(DeviceVersion.Where(char.IsDigit).ToArray()).PadLeft(4, '0')) + "\"}}";
                 else if (path == "/resetinstrument")
                 {
                     Interlocked.Increment(ref Resets);
