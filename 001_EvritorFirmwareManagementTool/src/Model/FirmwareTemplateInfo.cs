@@ -2,6 +2,7 @@ using Evritor.CommonServices;
 using Evritor.FirmwareManagementTool.Frameworks;
 using System;
 using System.ComponentModel;
+using NotificationObject = Evritor.FirmwareManagementTool.Frameworks.NotificationObject;
 
 namespace Evritor.FirmwareManagementTool.Model
 {

@@ -1,6 +1,6 @@
 using Evritor.CommonServices;
 using Evritor.UpgradeUtility;
-using SchneiderElectric.BrandIdentity.Windows;
+using JaldeMex.BrandIdentity.Windows;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -188,7 +188,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             System.Windows.Application.Current.Dispatcher.Invoke(
             new System.Action(() =>
             {
-                object response = SchneiderElectric.BrandIdentity.Windows.MessageDialog.Show("Evritor Firmware Manangement Tool", "Clone file - Network compatibility", message,
+                object response = JaldeMex.BrandIdentity.Windows.MessageDialog.Show("Evritor Firmware Manangement Tool", "Clone file - Network compatibility", message,
                 MessageDialogButtonGroup.YesNo, MessageDialogResult.Yes, MessageDialogImage.Information, null);
                 if ((MessageDialogResult)response == MessageDialogResult.No)
                 {

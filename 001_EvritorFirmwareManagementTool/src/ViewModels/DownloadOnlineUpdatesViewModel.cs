@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using Evritor.FirmwareManagementTool.ModelServices;
 using Evritor.FirmwareManagementTool.Model;
-using SchneiderElectric.BrandIdentity.Windows;
+using JaldeMex.BrandIdentity.Windows;
 using System.IO;
 using Microsoft.Win32;
 
@@ -397,7 +397,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 // holds, so the options view still gets a result.
                 if (btnRetVal == false)
                 {
-                    SchneiderElectric.BrandIdentity.Windows.MessageDialog.Show("Evritor Firmware Manangement Tool", "Check For Updates", "The remote server did not respond. Please check your internet connection.\nPlease close and launch the tool again, If the problem still persists.", MessageDialogButtonGroup.OK, MessageDialogResult.OK, MessageDialogImage.Error);
+                    JaldeMex.BrandIdentity.Windows.MessageDialog.Show("Evritor Firmware Manangement Tool", "Check For Updates", "The remote server did not respond. Please check your internet connection.\nPlease close and launch the tool again, If the problem still persists.", MessageDialogButtonGroup.OK, MessageDialogResult.OK, MessageDialogImage.Error);
                     this.OnOkButtonPressed();
                 }
 

@@ -25,8 +25,8 @@ using Evritor.FirmwareManagementTool.ViewComponents;
 using Evritor.SecurityManager;
 using Evritor.UpgradeUtility;
 using Microsoft.Win32;
-using SchneiderElectric.BrandIdentity.AboutBox;
-using SchneiderElectric.BrandIdentity.Windows;
+using JaldeMex.BrandIdentity.AboutBox;
+using JaldeMex.BrandIdentity.Windows;
 using System.Windows.Input;
 using Path = System.IO.Path;
 

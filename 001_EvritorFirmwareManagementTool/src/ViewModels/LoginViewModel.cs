@@ -2,7 +2,7 @@ using Evritor.FirmwareManagementTool.Frameworks;
 using Evritor.FirmwareManagementTool.ViewComponents;
 using Evritor.SecurityManager;
 using Microsoft.Win32;
-using SchneiderElectric.BrandIdentity.Windows;
+using JaldeMex.BrandIdentity.Windows;
 using System;
 using System.Windows;
 using System.Windows.Controls;

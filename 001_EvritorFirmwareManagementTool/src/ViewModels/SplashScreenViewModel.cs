@@ -1,6 +1,6 @@
-using SchneiderElectric.BrandIdentity.AboutBox;
-using SchneiderElectric.BrandIdentity.Controls.Extensions;
-using SchneiderElectric.BrandIdentity.Windows;
+using JaldeMex.BrandIdentity.AboutBox;
+using JaldeMex.BrandIdentity.Controls.Extensions;
+using JaldeMex.BrandIdentity.Windows;
 using System;
 using System.Reflection;
 using System.Threading.Tasks;

@@ -59,6 +59,9 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     var match = dictionary["Language"].ToString().StartsWith(paramter);
                     if (match)
                     {
+                        // The last merged dictionary wins, so the chosen one goes to the end.
+                        Application.Current.Resources.MergedDictionaries.Remove(dictionary);
+                        Application.Current.Resources.MergedDictionaries.Add(dictionary);
                         break;
                     }
                 }

@@ -2,7 +2,7 @@ using Evritor.CommonServices;
 using Evritor.FirmwareManagementTool.Frameworks;
 using Evritor.FirmwareManagementTool.Model;
 using Microsoft.Win32;
-using SchneiderElectric.BrandIdentity.Windows;
+using JaldeMex.BrandIdentity.Windows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
