@@ -18,6 +18,16 @@ namespace Evritor.FirmwareManagementTool.ModelServices
     /// </summary>
     public delegate void UpdateDeviceInfoEventHandler(FirmwareUpgradeData firmwareUpgradeData,ZeroConfigDevDisCoveryStatus status);
 
+    /// <summary>
+    /// Whether a device was found, changed or is gone.
+    /// </summary>
+    public enum ZeroConfigDevDisCoveryStatus
+    {
+        Add,
+        Update,
+        Delete
+    }
+
 	/// <summary>
 	/// Turns discovery callbacks, both zero-config and network scanning, into FirmwareUpgradeData
 	/// records. For a selected UPF package it also decides per device whether a firmware or a boot
@@ -32,6 +42,40 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         private IniFileAvailableUpgradeData iniFileAvailableUpgradeData;
         private EvritorDeviceUpgradeCompatibility firmwareCompatibility;
         public event UpdateDeviceInfoEventHandler DeviceDiscoveryInfoUpdateEvent;
+
+        public DeviceDiscoveryNotificationService()
+        {
+            unPackAndVerifyUpgrades = new UnPackAndVerifyUpgrades();
+            firmwareCompatibility = new EvritorDeviceUpgradeCompatibility();
+            zeroConfigManager = new ZeroConfigManagerLib.ZeroConfigManager();
+        }
+
+        /// <summary>
+        /// Browses the Modbus and upgrade services; every device they announce comes to
+        /// OnDataChangeDeviceDiscoveryNotificationService.
+        /// </summary>
+        public void StartZeroConfigService()
+        {
+            zeroConfigManager.ZeroConfigOnDataChange += OnZeroConfigDataChange;
+            zeroConfigManager.StartBrowse(EURODNSSD_ENTRY_MODBUS_SERVICE_STRING);
+            zeroConfigManager.StartBrowse(EURODNSSD_ENTRY_UPGRADE_SERVICE_STRING);
+        }
+
+        public void StopZeroConfigService()
+        {
+            zeroConfigManager.StopBrowse(EURODNSSD_ENTRY_MODBUS_SERVICE_STRING);
+            zeroConfigManager.StopBrowse(EURODNSSD_ENTRY_UPGRADE_SERVICE_STRING);
+            zeroConfigManager.ZeroConfigOnDataChange -= OnZeroConfigDataChange;
+        }
+
+        /// <summary>
+        /// The event carries no password flag or Modbus address: they are given as the network
+        /// scan gives them (set, and unit 255).
+        /// </summary>
+        private void OnZeroConfigDataChange(string Hostname, string Description, string IPaddress, string ServiceName, string Port, string Status, string VendorId, string TypeID, string Slno, string HWver, string SWver)
+        {
+            OnDataChangeDeviceDiscoveryNotificationService("1", "255", SWver, HWver, Slno, TypeID, VendorId, Status, Port, ServiceName, IPaddress, Description, Hostname);
+        }
 
 
 	    /// <summary>
