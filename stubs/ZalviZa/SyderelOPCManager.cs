@@ -159,13 +159,16 @@ namespace ZalviZa
         }
 
         /// <summary>
-        /// The clone is the device's comms parameters and OPC items, one "name=value" a line.
+        /// The clone holds the device's comms parameters and OPC items, one "name,type,value" a
+        /// line; addresses are written as numbers, as clone files hold them.
         /// </summary>
         public void GetCloneFileFromDevice(string opcRoot, string cloneFile, out string status)
         {
             Device device = Find(opcRoot);
-            var lines = new List<string> { "Address=" + device.Address, "Mode=" + device.Mode, "Baud=" + device.Baud };
-            lines.AddRange(device.Items.Select(i => i.Key + "=" + i.Value));
+            var lines = new List<string> { "Comms.Address,0," + device.Address, "Comms.Mode,0," + device.Mode, "Comms.Baud,0," + device.Baud };
+            if (System.Net.IPAddress.TryParse(device.Ip, out System.Net.IPAddress ip))
+                lines.Add("Comms.IP_address,0," + ip.GetAddressBytes().Aggregate(0L, (sum, part) => sum * 256 + part));
+            lines.AddRange(device.Items.Select(i => i.Key + ",0," + i.Value));
             File.WriteAllLines(cloneFile, lines);
             status = cloneFile;
             Log("Clone of " + opcRoot + " saved to " + cloneFile);
@@ -191,14 +194,13 @@ namespace ZalviZa
         {
             foreach (string line in File.ReadAllLines(cloneFile))
             {
-                int split = line.IndexOf('=');
-                if (split <= 0)
+                string[] parts = line.Split(new[] { ',' }, 3);
+                if (parts.Length < 3)
                     continue;
-                string name = line.Substring(0, split), value = line.Substring(split + 1);
-                if (name == "Address") device.Address = value;
-                else if (name == "Mode") device.Mode = value;
-                else if (name == "Baud") device.Baud = value;
-                else device.Items[name] = value;
+                if (parts[0] == "Comms.Address") device.Address = parts[2];
+                else if (parts[0] == "Comms.Mode") device.Mode = parts[2];
+                else if (parts[0] == "Comms.Baud") device.Baud = parts[2];
+                else device.Items[parts[0]] = parts[2];
             }
         }
 

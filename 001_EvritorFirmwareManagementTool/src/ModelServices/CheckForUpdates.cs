@@ -7,6 +7,11 @@ using System.Threading.Tasks;
 
 namespace Evritor.FirmwareManagementTool.ModelServices
 {
+    /// <summary>
+    /// Raised once per firmware that the online index lists.
+    /// </summary>
+    public delegate void UpdateOnlineFirmwareInfoEventHandler(FirmwareOnlineUpdateInfo firmwareOnlineUpdateInfo);
+
     public class CheckForUpdates
     {
         public string[]              OnlineFirmwareNameList;

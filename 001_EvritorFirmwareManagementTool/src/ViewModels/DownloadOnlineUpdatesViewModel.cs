@@ -381,14 +381,16 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     new UpdateOnlineFirmwareInfoEventHandler(
                         CheckForUpdates_OnlineFirmwareUpdateInfoUpdateEvent);
 
+                // The server's address is an application setting.
+                string onlineUpdateAddress = System.Configuration.ConfigurationManager.AppSettings["OnlineUpdateAddress"] ?? "https://downloads.vendor.example/firmware/";
                 // Engineering builds read a separate version list from the server.
                 if (engineeringbuild.RunAsEngineering())
                 {
-                    btnRetVal = await checkForUpdates.DownloadINIfile("https://downloads.vendor.example/firmware/itools_eng_ver.txt");
+                    btnRetVal = await checkForUpdates.DownloadINIfile(onlineUpdateAddress + "itools_eng_ver.txt");
                 }
                 else
                 {
-                    btnRetVal = await checkForUpdates.DownloadINIfile("https://downloads.vendor.example/firmware/itools_ver.txt");
+                    btnRetVal = await checkForUpdates.DownloadINIfile(onlineUpdateAddress + "itools_ver.txt");
                 }
 
                 // Recomputed after the list is filled, so the button reflects the new entries.

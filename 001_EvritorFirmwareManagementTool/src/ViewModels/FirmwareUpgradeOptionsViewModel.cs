@@ -435,7 +435,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     });
                                     // The device and the OPC server are unloaded afterwards
                                     // whether or not the third read succeeds.
-                                    syderelOPCService.LoadOPCServerAndLoadDeviceAndEnableHTTPservice(firmwareDiagdata);
+                                    syderelOPCService.LoadOPCServerAndEnableHTTPservice(firmwareDiagdata);
 
                                     //Try to get status for the third time
                                     deviceStatus = httpManager.GetDeviceStatus(firmwareDiagdata.DeviceInfo.IP);
@@ -447,7 +447,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     }
 
                                     //UnLoad device from the network
-                                    syderelOPCService.AutomaticallyUnloadDevice(true);
+                                    syderelOPCService.AutomaticallyUnloadDevice(firmwareDiagdata);
 
                                     //UnLoad OPC Core Server
                                     syderelOPCService.UnLoadOPCServer();

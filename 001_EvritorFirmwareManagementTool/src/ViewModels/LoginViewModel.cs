@@ -11,6 +11,11 @@ using Evritor.UpgradeUtility;
 namespace Evritor.FirmwareManagementTool.ViewModels
 {
     /// <summary>
+    /// Raised when the special login succeeds, to ask for the boot upgrade package.
+    /// </summary>
+    public delegate void GetSpecialUpgradeUpfFileEvent();
+
+    /// <summary>
     /// Login
     /// </summary>
     public class LoginViewModel : BaseViewModel

@@ -12,6 +12,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
     public class MainWindowViewModel : BaseViewModel
     {
         private StartPage _startPage;
+        private FirmwareUpgradeOptions _firmwareUpgradeOptions;
+        private FirmwareUpgradeOptionsViewModel _firmwareUpgradeOptionsViewModel;
         private ShellNotificationData _shellNotify = new ShellNotificationData();
 
         public MainWindowViewModel()
@@ -32,17 +34,31 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
         private void Navigate(NavigationInfo info)
         {
-            if (info.TargetViewName == "StartPage" || !info.IsForward)
+            if (info.TargetViewName == "FirmwareUpgradeOptions" && info.IsForward)
+            {
+                // The upgrade screen is made once and starts discovery; its view model shows
+                // its dialogs over this window's content.
+                if (_firmwareUpgradeOptions == null)
+                {
+                    _firmwareUpgradeOptions = new FirmwareUpgradeOptions();
+                    _firmwareUpgradeOptionsViewModel = (FirmwareUpgradeOptionsViewModel)_firmwareUpgradeOptions.DataContext;
+                    _firmwareUpgradeOptionsViewModel.MainWindowDataContext = this;
+                    ShellNotify = _firmwareUpgradeOptionsViewModel.ShellNotify;
+                }
+                MainContent = _firmwareUpgradeOptions;
+            }
+            else
             {
                 MainContent = _startPage;
             }
         }
 
         /// <summary>
-        /// Called as the main window closes.
+        /// Called as the main window closes: discovery stops.
         /// </summary>
         public void OnClosing()
         {
+            _firmwareUpgradeOptionsViewModel?.StopZeroConfService();
         }
     }
 }

@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using Evritor.UpgradeUtility;
 
+using NotificationObject = Evritor.FirmwareManagementTool.Frameworks.NotificationObject;
 namespace Evritor.FirmwareManagementTool.ViewModels
 {
     /// <summary>

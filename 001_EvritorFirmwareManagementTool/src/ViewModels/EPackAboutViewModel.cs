@@ -1,0 +1,21 @@
+using System;
+using System.Reflection;
+using JaldeMex.BrandIdentity.AboutBox;
+
+namespace Evritor.FirmwareManagementTool.ViewModels
+{
+    /// <summary>
+    /// What the about box shows: product, version and copyright, as the splash shows them.
+    /// </summary>
+    public static class EPackAboutViewModel
+    {
+        public static SoftwareInfo GetViewModel()
+        {
+            string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            version = engineeringbuild.RunAsEngineering() ? "Engineering Build E" + version : "V" + version;
+            return new SoftwareInfo("IxteLix", version,
+                new Uri("pack://application:,,,/IxteLix;component/ModelServices/Resources/Images/EFMT_SplashImage.png"),
+                new CopyrightInfo("Evritor", "2025"));
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using Evritor.CommonServices;
+using Evritor.FirmwareManagementTool.Model;
+using Evritor.FirmwareManagementTool.ModelServices;
+using Evritor.FirmwareManagementTool.ViewModels;
+using Evritor.UpgradeUtility;
+using Xunit;
+
+namespace Evritor.Tests
+{
+    public class UpgradeScreenTests
+    {
+        [Fact]
+        public void CheckForUpdatesDownloadsTheIndex()
+        {
+            var server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:18080/firmware/");
+            server.Start();
+            new Thread(() =>
+            {
+                HttpListenerContext request = server.GetContext();
+                byte[] index = System.Text.Encoding.ASCII.GetBytes("[General]\r\nNumDevices=0\r\n");
+                request.Response.OutputStream.Write(index, 0, index.Length);
+                request.Response.Close();
+            }) { IsBackground = true }.Start();
+            var checkForUpdates = new CheckForUpdates();
+            checkForUpdates.DownloadINIfile("http://127.0.0.1:18080/firmware/itools_ver.txt").Wait();
+            server.Stop();
+            Assert.Equal("[General]\r\nNumDevices=0\r\n", File.ReadAllText(checkForUpdates.Directory_path + "\\" + "Deviceindex.ini"));
+        }
+
+        [Fact]
+        public void ScanInputsAreCheckedBeforeAScan()
+        {
+            var scan = new NetworkScanInfo
+            {
+                StartIPAddressField1 = "127", StartIPAddressField2 = "0", StartIPAddressField3 = "0", StartIPAddressField4 = "2",
+                StartIPAddressField5 = "127", StartIPAddressField6 = "0", StartIPAddressField7 = "0", StartIPAddressField8 = "3", TimeOut = "1000"
+            };
+            var errors = (System.ComponentModel.IDataErrorInfo)scan;
+            Assert.Equal(string.Empty, errors["TimeOut"]);
+            Assert.True(scan.ScanEnableDisable);
+
+            scan.TimeOut = "400";
+            Assert.Equal(" Timeout  should be  greater than 500 ms", errors["TimeOut"]);
+            Assert.False(scan.ScanEnableDisable);
+            scan.TimeOut = "abc";
+            Assert.Equal(string.Empty, errors["TimeOut"]);
+            Assert.Equal("500", scan.TimeOut);
+
+            scan.StartIPAddressField1 = "1x";
+            Assert.Equal(string.Empty, errors["StartIPAddressField1"]);
+            Assert.Equal(string.Empty, scan.StartIPAddressField1);
+            Assert.False(scan.ScanEnableDisable);
+        }
+
+        [Fact]
+        public void CloneFileAddressMustNotBeAnotherDevicesAddress()
+        {
+            string clone = Path.Combine(Directory.CreateTempSubdirectory().FullName, "device.uic");
+            long address = (127L << 24) + 2;
+            long mask = (255L << 24) + (255L << 16) + (255L << 8);
+            File.WriteAllLines(clone, new[] { "Comms.IP_address,0," + address, "Comms.Subnet_Mask,0," + mask, "Comms.IPMode,0,0" });
+            var compatibility = new CloneFileCompatibility();
+            Assert.False(compatibility.CheckCloneFileIPConflictwithOtherEPackDevices(new CommsParameter { IP_Address = "127.0.0.2" }, clone));
+            Assert.True(compatibility.CheckCloneFileIPConflictwithOtherEPackDevices(new CommsParameter { IP_Address = "127.0.0.3" }, clone));
+        }
+
+        [Fact]
+        public void TemplatesAreSavedAndLoadedAgain()
+        {
+            string name = "Line_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var editor = new FirmwareTemplateInfo();
+            var templates = new ObservableCollection<FirmwareTemplateInfo>();
+            var viewModel = new TemplateInfoViewModel(editor, templates);
+            editor.TemplateName = name;
+            editor.PassCode = "1234";
+            editor.ConfigOptions = ConfigOptions.DefaultConfig;
+            viewModel.AddCommand();
+
+            var loaded = new ObservableCollection<FirmwareTemplateInfo>();
+            new TemplateInfoViewModel(new FirmwareTemplateInfo(), loaded);
+            FirmwareTemplateInfo template = Assert.Single(loaded, t => t.TemplateName == name.Replace("_", "__"));
+            Assert.Equal(ConfigOptions.DefaultConfig, template.ConfigOptions);
+            Assert.Equal("1234", template.PassCode);
+        }
+    }
+}
