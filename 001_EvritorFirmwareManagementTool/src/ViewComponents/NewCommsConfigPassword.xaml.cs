@@ -16,9 +16,11 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
         /// </summary>
         public NewCommsConfigPassword()
         {
+            _newCommsConfigPasswordViewModel = new NewCommsConfigPasswordViewModel();
+            // The view model converts the OK button's password boxes and label itself.
+            Resources["PasswordConverter"] = _newCommsConfigPasswordViewModel;
             InitializeComponent();
 
-            _newCommsConfigPasswordViewModel = new NewCommsConfigPasswordViewModel();
             _newCommsConfigPasswordViewModel.MainContentNewCommsConfigPassword = this;
             DataContext = _newCommsConfigPasswordViewModel;
 

@@ -18,9 +18,11 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
         /// </summary>
         public UpdatePassword()
         {
+            updatePasswordViewModel = new UpdatePasswordViewModel();
+            // The view model converts the OK button's password boxes and label itself.
+            Resources["PasswordConverter"] = updatePasswordViewModel;
             InitializeComponent();
 
-            updatePasswordViewModel = new UpdatePasswordViewModel();
             updatePasswordViewModel.MainContentUpdatePassword = this;
             DataContext = updatePasswordViewModel;
         }
