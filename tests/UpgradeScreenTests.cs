@@ -61,6 +61,17 @@ namespace Evritor.Tests
         }
 
         [Fact]
+        public void DefaultScanRangeCoversTheAdaptersNetwork()
+        {
+            var scan = new NetworkScanInfo();
+            new NetworkScanningViewModel(scan, new DeviceDiscoveryNotificationService(), null).UpdateStartIPandEndIP("192.168.1.37", "255.255.255.0");
+            Assert.Equal("192.168.1.1", string.Join(".", scan.StartIPAddressField1, scan.StartIPAddressField2, scan.StartIPAddressField3, scan.StartIPAddressField4));
+            Assert.Equal("192.168.1.254", string.Join(".", scan.StartIPAddressField5, scan.StartIPAddressField6, scan.StartIPAddressField7, scan.StartIPAddressField8));
+            new NetworkScanningViewModel(scan, new DeviceDiscoveryNotificationService(), null).UpdateStartIPandEndIP("10.1.6.9", "255.255.252.0");
+            Assert.Equal("10.1.7.254", string.Join(".", scan.StartIPAddressField5, scan.StartIPAddressField6, scan.StartIPAddressField7, scan.StartIPAddressField8));
+        }
+
+        [Fact]
         public void CloneFileAddressMustNotBeAnotherDevicesAddress()
         {
             string clone = Path.Combine(Directory.CreateTempSubdirectory().FullName, "device.uic");

@@ -42,8 +42,8 @@ namespace Evritor.UpgradeUtility
         // The fixed file name means each run overwrites the previous report.
         xslTCommpiled.Transform(tempXmlFile, htmlReportFile);
 
-        // Launch the HTML report
-        Process.Start(htmlReportFile);
+        // Launch the HTML report in the shell's default handler.
+        Process.Start(new ProcessStartInfo(htmlReportFile) { UseShellExecute = true });
 
       }
       catch (Exception ex)

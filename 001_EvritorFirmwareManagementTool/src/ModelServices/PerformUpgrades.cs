@@ -179,7 +179,9 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                                 // the success and failure paths before the UI is re-enabled.
                                 firmwareUpgradeOptionsViewModel.EnableDisableUpgradeInProgressFlag(true);
 
-                                bool isFirmwareUpgradeSuccessful = true;
+                                // Starts false, so a device with no matching firmware plugin is
+                                // reported as unsuccessful.
+                                bool isFirmwareUpgradeSuccessful = false;
                                 bool manualIntervention = false;
                                 bool carryOverIssues = false;
 
@@ -190,6 +192,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                                 {
                                     if (asmplugin.Metadata.DeviceType.Equals(fd.DeviceTypeForUpgradePlugin))
                                     {
+                                        isFirmwareUpgradeSuccessful = true;
                                         if (firmwareUpgradeOptionsViewModel.SkipFirmwareUpdateAndLoadCloneFile)
                                         {
                                             // Clone-file mode never calls Perform_FirmwareUpgrade,

@@ -1043,6 +1043,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
                                     if (!isReplyReceived) //Not even a single reply is received from the device.
                                     {
+                                        bool removed = false;
                                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
                                         {
                                             FirmwareUpgradeData currentdata = Firmwareupgradedata.ElementAt(index);
@@ -1054,6 +1055,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                                     || (currentdata.IsTheDeviceAddedbyNetworkScanning))
                                             {
                                                 Firmwareupgradedata.Remove(currentdata);
+                                                removed = true;
                                             }
 
                                             RefreshCommandDeviceUpdateStatusInfo = "Updating device " + deviceUpdateinui.ToString() + " of " + totalNumberOfDevices.ToString();
@@ -1065,14 +1067,15 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                         int percentComplete = (int)Math.Round((double)(100 * deviceUpdateinui) / totalNumberOfDevices);
                                         RefreshCommandDeviceUpdateStatusProgressValue = percentComplete;
 
-                                        //To adjust the index of the foreach loop
-                                        index--;
-
-                                        // The index was stepped back so that, after a removal, the
-                                        // device that moved into this slot is pinged next. A
-                                        // device that was kept is pinged again. Cancellation is
-                                        // checked only here, after a failed ping, and the window
-                                        // below is still closed after the break.
+                                        // After a removal the index steps back, so that the device
+                                        // that moved into this slot is pinged next; a kept device
+                                        // is not pinged again. Cancellation is checked only here,
+                                        // after a failed ping, and the window below is still
+                                        // closed after the break.
+                                        if (removed)
+                                        {
+                                            index--;
+                                        }
                                         if (_cancellationToken.IsCancellationRequested)
                                         {
                                             break;
@@ -2218,9 +2221,9 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
 				using (Process helpFileProcess = new Process())
 				{
-					// On .NET Framework, ProcessStartInfo uses the shell by default, so the .chm
-					// file opens in its registered viewer. A missing file is swallowed.
-					ProcessStartInfo helpFileProcessInfo = new ProcessStartInfo(helpFileLocationRelative);
+					// The shell opens the .chm file in its registered viewer. A missing file is
+					// swallowed.
+					ProcessStartInfo helpFileProcessInfo = new ProcessStartInfo(helpFileLocationRelative) { UseShellExecute = true };
 					helpFileProcess.StartInfo = helpFileProcessInfo;
 					helpFileProcess.Start();
 				}

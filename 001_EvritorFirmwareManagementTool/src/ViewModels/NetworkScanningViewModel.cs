@@ -193,10 +193,10 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
             subNetMaskParts[1] = networkaddressparts[1];
 
-            if (int.Parse(subNetMaskParts[2]) < 255)
+            if (int.Parse(subNetMaskParts[2]) <= 255)
             {
                 // The host bits of the third octet are added to the network value. Mask 252 leaves
-                // 3 host values, so 4 becomes 7.
+                // 3 host values, so 4 becomes 7; mask 255 leaves none, so it stays.
                 int t = 255 - int.Parse(subNetMaskParts[2]);
                 int v = int.Parse(networkaddressparts[2]) + t;
                 subNetMaskParts[2] = v.ToString();
@@ -333,10 +333,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     // The lock is shared with ApplyStopCommand, which appends to the same log.
                     lock (_networkScanningLock)
                     {
-                        // Completion is found by matching this exact progress text. If the
-                        // scanner's message changes, the controls stay disabled and the static
-                        // scanning flags stay set.
-                        if (this._networkScanInfo.ProgressEvritorDeviceInfo.Contains("Evritor EPack devices scanning completed."))
+                        // Completion is found by matching the scanner's completion text.
+                        if (this._networkScanInfo.ProgressEvritorDeviceInfo.Contains("Evritor devices scanning completed."))
                         {
                             this._networkScanInfo.ScanStatusLogInfo += "Scan completed." + Environment.NewLine;
                             this._networkScanInfo.EnableControlsForScan = true;
