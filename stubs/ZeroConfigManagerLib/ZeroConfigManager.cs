@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Makaretu.Dns;
 
 namespace ZeroConfigManagerLib
@@ -17,14 +18,20 @@ namespace ZeroConfigManagerLib
         private readonly Dictionary<string, string[]> devices = new Dictionary<string, string[]>();
         private MulticastService mdns;
         private ServiceDiscovery discovery;
+        private SynchronizationContext context;
 
         public event _IZeroConfigEvents_ZeroConfigOnDataChangeEventHandler ZeroConfigOnDataChange;
 
-        /// <summary>Starts browsing a service type such as "_modbus._tcp.".</summary>
+        /// <summary>
+        /// Starts browsing a service type such as "_modbus._tcp.". As with the COM class, events
+        /// arrive on the thread that started browsing when it has a synchronization context (the
+        /// UI thread).
+        /// </summary>
         public void StartBrowse(string serviceType)
         {
             lock (sync)
             {
+                context = SynchronizationContext.Current;
                 browsed.Add(Key(serviceType));
                 if (mdns == null)
                 {
@@ -133,7 +140,11 @@ namespace ZeroConfigManagerLib
 
         private void Raise(string[] f, string status)
         {
-            ZeroConfigOnDataChange?.Invoke(f[0], f[1], f[2], f[3], f[4], status, f[6], f[7], f[8], f[9], f[10]);
+            SendOrPostCallback raise = _ => ZeroConfigOnDataChange?.Invoke(f[0], f[1], f[2], f[3], f[4], status, f[6], f[7], f[8], f[9], f[10]);
+            if (context != null)
+                context.Post(raise, null);
+            else
+                raise(null);
         }
     }
 }
