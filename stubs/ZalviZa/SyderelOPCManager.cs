@@ -25,9 +25,18 @@ namespace ZalviZa
 
         public event _ISyderelOPCEvents_SyderelOPCOnLogUpdateEventHandler SyderelOPCOnLogUpdate;
 
+        /// <summary>
+        /// As with the COM server, a failing event sink does not fail the command.
+        /// </summary>
         private void Log(string message)
         {
-            SyderelOPCOnLogUpdate?.Invoke(message);
+            try
+            {
+                SyderelOPCOnLogUpdate?.Invoke(message);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private Device Find(string root)
