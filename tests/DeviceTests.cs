@@ -87,7 +87,7 @@ namespace Evritor.Tests
         [Fact]
         public void CancelStopsTheScan()
         {
-            var (devices, messages) = Scan("127.0.1.1", "127.0.1.254", scanning => scanning.CancelNetworkScanning());
+            var (devices, messages) = Scan("127.0.0.10", "127.0.0.254", scanning => scanning.CancelNetworkScanning());
             Assert.Contains("Scan using Ping Mechanism Aborted", messages);
             Assert.DoesNotContain("Evritor devices scanning completed.", messages);
         }
