@@ -625,7 +625,11 @@ namespace Evritor.CommonServices
             UpdateCloneConfigOptionsCombobox();
         }
 
-        private ConfigOptions DefaultConfigOptions()
+        /// <summary>
+        /// The clone option a row of its family starts with: EPack Lite keeps its configuration
+        /// in the device (ConfIN), EPC2000, Mini8 and 3500 have none (NA), others RestoreConfig.
+        /// </summary>
+        public ConfigOptions DefaultConfigOptions()
         {
             if (DeviceTypeForUpgradePlugin == "EPackLite")
                 return ConfigOptions.ConfIN;

@@ -259,19 +259,9 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 						FirmwareUpgradeData firmwareUpgradeData = new FirmwareUpgradeData();
                         firmwareUpgradeData.DeviceTypeID = typeid;                        
 						firmwareUpgradeData.DeviceTypeForUpgradePlugin = str;
-                        // Only these families get an explicit ConfigOptions value; any other
-                        // family keeps the default from FirmwareUpgradeData. Both this value and
+                        // The row starts with its family's clone option. Both this value and
                         // the scan flag are set before UpdateCloneConfigOptionsCombobox is called.
-                        if (firmwareUpgradeData.DeviceTypeForUpgradePlugin == "EPackLite") 
-                        {
-                            firmwareUpgradeData.ConfigOptions = ConfigOptions.ConfIN; 
-                        }
-                        else if (firmwareUpgradeData.DeviceTypeForUpgradePlugin == "EPC2000"  
-                            || firmwareUpgradeData.DeviceTypeForUpgradePlugin == "Mini8" 
-                            || firmwareUpgradeData.DeviceTypeForUpgradePlugin == "3500") 
-                        { 
-                            firmwareUpgradeData.ConfigOptions = ConfigOptions.NA;
-                        }
+                        firmwareUpgradeData.ConfigOptions = firmwareUpgradeData.DefaultConfigOptions();
                         firmwareUpgradeData.IsTheDeviceAddedbyNetworkScanning = isTheDeviceaddedbyNetworkScanning;
                         firmwareUpgradeData.UpdateCloneConfigOptionsCombobox();
                         firmwareUpgradeData.BonjourService = service;
@@ -307,16 +297,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         firmwareUpgradeData.DeviceTypeID = typeid;
 						firmwareUpgradeData.DeviceTypeForUpgradePlugin = str;
 
-                        if (firmwareUpgradeData.DeviceTypeForUpgradePlugin == "EPackLite")
-                        {
-                            firmwareUpgradeData.ConfigOptions = ConfigOptions.ConfIN;
-                        }
-                        else if (firmwareUpgradeData.DeviceTypeForUpgradePlugin == "EPC2000"  
-                            || firmwareUpgradeData.DeviceTypeForUpgradePlugin == "Mini8"  
-                            || firmwareUpgradeData.DeviceTypeForUpgradePlugin == "3500")
-                        { 
-                            firmwareUpgradeData.ConfigOptions = ConfigOptions.NA;
-                        }
+                        firmwareUpgradeData.ConfigOptions = firmwareUpgradeData.DefaultConfigOptions();
                         firmwareUpgradeData.IsTheDeviceAddedbyNetworkScanning = isTheDeviceaddedbyNetworkScanning;
                         firmwareUpgradeData.UpdateCloneConfigOptionsCombobox();
                         firmwareUpgradeData.BonjourService = service;
@@ -345,16 +326,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         firmwareUpgradeData.DeviceTypeID = typeid;
                         firmwareUpgradeData.DeviceTypeForUpgradePlugin = str;
 
-                        if (firmwareUpgradeData.DeviceTypeForUpgradePlugin == "EPackLite")
-                        {
-                            firmwareUpgradeData.ConfigOptions = ConfigOptions.ConfIN;
-                        }
-                        else if (firmwareUpgradeData.DeviceTypeForUpgradePlugin == "EPC2000"  
-                            || firmwareUpgradeData.DeviceTypeForUpgradePlugin == "Mini8" 
-                            || firmwareUpgradeData.DeviceTypeForUpgradePlugin == "3500")
-                        {
-                            firmwareUpgradeData.ConfigOptions = ConfigOptions.NA;
-                        }
+                        firmwareUpgradeData.ConfigOptions = firmwareUpgradeData.DefaultConfigOptions();
                         firmwareUpgradeData.IsTheDeviceAddedbyNetworkScanning = isTheDeviceaddedbyNetworkScanning;
                         firmwareUpgradeData.UpdateCloneConfigOptionsCombobox();
                         firmwareUpgradeData.BonjourService = service;

@@ -13,7 +13,6 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
         public BootUpgradeSpecialUpfFileView(FirmwareUpgradeOptionsViewModel firmwareUpgradeOptionsViewModel)
         {
             InitializeComponent();
-            _bootUpgradeSpecialUpfFileViewModel.MainWindowDataContext = firmwareUpgradeOptionsViewModel.MainWindowDataContext;
             DataContext = _bootUpgradeSpecialUpfFileViewModel;
         }
 

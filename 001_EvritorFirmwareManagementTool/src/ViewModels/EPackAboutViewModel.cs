@@ -5,7 +5,8 @@ using JaldeMex.BrandIdentity.AboutBox;
 namespace Evritor.FirmwareManagementTool.ViewModels
 {
     /// <summary>
-    /// What the about box shows: product, version and copyright, as the splash shows them.
+    /// What the about box and the splash show: product, version and copyright. Engineering
+    /// builds put an "E" in front of the assembly version.
     /// </summary>
     public static class EPackAboutViewModel
     {

@@ -193,14 +193,11 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
             subNetMaskParts[1] = networkaddressparts[1];
 
-            if (int.Parse(subNetMaskParts[2]) <= 255)
-            {
-                // The host bits of the third octet are added to the network value. Mask 252 leaves
-                // 3 host values, so 4 becomes 7; mask 255 leaves none, so it stays.
-                int t = 255 - int.Parse(subNetMaskParts[2]);
-                int v = int.Parse(networkaddressparts[2]) + t;
-                subNetMaskParts[2] = v.ToString();
-            }
+            // The host bits of the third octet are added to the network value. Mask 252 leaves
+            // 3 host values, so 4 becomes 7; mask 255 leaves none, so it stays.
+            int t = 255 - int.Parse(subNetMaskParts[2]);
+            int v = int.Parse(networkaddressparts[2]) + t;
+            subNetMaskParts[2] = v.ToString();
 
             if (int.Parse(subNetMaskParts[3]) < 255)
             {

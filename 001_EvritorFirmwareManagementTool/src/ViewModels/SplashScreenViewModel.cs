@@ -21,20 +21,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// <returns></returns>
         public async Task ShowSplashScreen()
         {
-            // Engineering builds put an "E" in front of the assembly version.
-            string version = string.Empty;
-            if (engineeringbuild.RunAsEngineering())
-            {
-                version = "Engineering Build E" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            }
-            else
-            {
-                version = "V"+Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            }
-
-            SoftwareInfo softwareInfo = new SoftwareInfo("IxteLix", version,
-               new Uri("pack://application:,,,/IxteLix;component/ModelServices/Resources/Images/EFMT_SplashImage.png"),
-               new CopyrightInfo("Evritor", "2025"));
+            // The splash shows what the about box shows.
+            SoftwareInfo softwareInfo = EPackAboutViewModel.GetViewModel();
 
             var progressInfo = new ProgressInfo();
             var splashScreen = new SplashScreen(softwareInfo, progressInfo);
