@@ -96,10 +96,19 @@ namespace Evritor.Tests
             viewModel.AddCommand();
 
             var loaded = new ObservableCollection<FirmwareTemplateInfo>();
-            new TemplateInfoViewModel(new FirmwareTemplateInfo(), loaded);
+            var editor2 = new FirmwareTemplateInfo();
+            var restarted = new TemplateInfoViewModel(editor2, loaded);
             FirmwareTemplateInfo template = Assert.Single(loaded, t => t.TemplateName == name.Replace("_", "__"));
             Assert.Equal(ConfigOptions.DefaultConfig, template.ConfigOptions);
             Assert.Equal("1234", template.PassCode);
+
+            editor2.TemplateName = name + "E";
+            editor2.PassCode = "5678";
+            restarted.AddCommand();
+            FirmwareTemplateInfo added = loaded.Last();
+            restarted.RemoveTemplateInfo(added, new ObservableCollection<FirmwareUpgradeData>());
+            Assert.DoesNotContain(added, loaded);
+            Assert.Contains(template, loaded);
         }
     }
 }

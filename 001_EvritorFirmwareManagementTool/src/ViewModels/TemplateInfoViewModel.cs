@@ -551,6 +551,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                     foreach (FirmwareTemplateInfo firmwareTemplate in templateInfolist)
                     {
                         this.firmwareTemplateData.Add(firmwareTemplate);
+                        templateID = Math.Max(templateID, firmwareTemplate.TemplateID);
                     }
                 }
                 catch (Exception)
@@ -569,6 +570,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                         foreach (FirmwareTemplateInfo firmwareTemplate in templateInfolist)
                         {
                             this.firmwareTemplateData.Add(firmwareTemplate);
+                            templateID = Math.Max(templateID, firmwareTemplate.TemplateID);
                         }
                     }
                     catch (Exception)
