@@ -16,11 +16,6 @@ namespace Evritor.CommonServices {
         DefaultConfig = 1,    
         UploadNewConfig = 2, 
         /// <summary>
-        /// The row's clone file is loaded into the device: the same choice as UploadNewConfig.
-        /// </summary>
-        CreateNewClone = UploadNewConfig,
-        CLONEDEVICE = UploadNewConfig,
-        /// <summary>
         /// EPack Lite: the configuration stays in the device.
         /// </summary>
         ConfIN = 3,
@@ -32,7 +27,6 @@ namespace Evritor.CommonServices {
         /// No option chosen yet; for a device found in upgrade mode the user is asked.
         /// </summary>
         NONE = 5,
-        Select = NONE,
     }
     #endregion
 

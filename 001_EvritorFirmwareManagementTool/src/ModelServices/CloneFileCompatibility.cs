@@ -54,7 +54,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         {
                             if ((object)deviceData != (object)deviceData2)
                             {
-                                if (deviceData.ConfigOptions == ConfigOptions.CLONEDEVICE)
+                                if (deviceData.ConfigOptions == ConfigOptions.UploadNewConfig)
                                 {
                                     if(!deviceData.RetainDeviceCommsParameter)
                                     if (!CheckCloneFileIPConflictwithOtherEPackDevices(deviceData2.DeviceCommsParameter, deviceData.CloneFile))
@@ -203,7 +203,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             bool result = true;
             foreach (FirmwareUpgradeData deviceData in firmwareupgradedata)
             {
-                if (deviceData.ConfigOptions == ConfigOptions.CLONEDEVICE
+                if (deviceData.ConfigOptions == ConfigOptions.UploadNewConfig
                     && !deviceData.RetainDeviceCommsParameter
                     && deviceData.SelectForUpgrade == true)
                 {

@@ -2322,7 +2322,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     // fix the issue for loading new clone file after loading of iba file.
                     if (isComboboxSelected)
                     {
-                        if (item.ConfigOptions == ConfigOptions.CreateNewClone)
+                        if (item.ConfigOptions == ConfigOptions.UploadNewConfig)
                         {
                             // Created once, on first use.
                             if( m_firmwareCompatibility == null)
@@ -2341,7 +2341,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     }
                     else
                     {
-                        if (item.ConfigOptions == ConfigOptions.CreateNewClone)
+                        if (item.ConfigOptions == ConfigOptions.UploadNewConfig)
                         {
                             item.EnableGridRowDetailsCloneFileBrowseButton = true;
                             OpenFileDialog dlg = new OpenFileDialog();

@@ -411,7 +411,7 @@ namespace Evritor.EPC2000UpgradePlugin
             // before anything is loaded, because Perform_PreUpgrade saved no clone on this path.
             if (_skipFirmwareUpdateAndLoadCloneFile)
             {
-                if ((_firmwareUpgradeDeviceInfo.ConfigOptions == ConfigOptions.Select) ||
+                if ((_firmwareUpgradeDeviceInfo.ConfigOptions == ConfigOptions.NONE) ||
                     (_firmwareUpgradeDeviceInfo.ConfigOptions == ConfigOptions.RestoreConfig))
                 {
                     updateInfo = "Config Option is not valid. Please select 'UploadNewConfig' to load clone file";
