@@ -612,6 +612,12 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 
                                 }));
 
+                                // The new comms-config password asked for before the boot upgrade is set on the device now.
+                                if (!string.IsNullOrEmpty(fd.NewCommsConfigPassword)
+                                    && !firmwareUpgradeOptionsViewModel.LaunchiDevPWSetup("/ipaddress " + fd.DeviceInfo.IP + " ", "", fd.NewCommsConfigPassword))
+                                {
+                                    LogManager.WriteMessage("The new Comms Config Password could not be set.");
+                                }
                                 LogManager.WriteMessage("Device information after Boot upgrade => "
                                             + "Hostname :" + fd.DeviceInfo.HostName
                                             + ",  Device Type :" + fd.DeviceInfo.Type
