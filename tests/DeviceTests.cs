@@ -17,7 +17,7 @@ namespace Evritor.Tests
 
         public StandInFixture()
         {
-            Device = new Device { Address = "127.0.0.2", TypeId = "E1A1", Serial = "1234567", Boot = "V5.04.071", Firmware = "V4.13", DeviceVersion = "V4.13", Mode = "operating", HostName = "epack-1", Folder = Directory.CreateTempSubdirectory().FullName };
+            Device = new Device { Address = "127.0.0.2", TypeId = "E1A1", Serial = "1234567", Boot = "V504", Firmware = "V413", DeviceVersion = "V413", Mode = "operating", HostName = "epack-1", Folder = Directory.CreateTempSubdirectory().FullName };
             Device.Start();
         }
 
@@ -37,20 +37,20 @@ namespace Evritor.Tests
             device.Mode = "operating";
         }
 
-        /// <summary>Runs a scan as NetworkScanningViewModel drives it and gathers what it reports.</summary>
-        private static (List<ScanEvritorDeviceInfoUpdate> devices, List<string> messages) Scan(string from, string to, Action<NetworkScanning> whileRunning = null)
+        /// <summary>Runs a scan as NetworkScanningViewModel drives it and gathers the devices its events carry.</summary>
+        private static (List<ScanEvritorDeviceInfoUpdate> devices, List<string> messages) Scan(string from, string to, Action<NetworkScanning> whileRunning = null, NetworkScanning scanning = null)
         {
             var devices = new List<ScanEvritorDeviceInfoUpdate>();
             var messages = new List<string>();
             var done = new ManualResetEventSlim();
             var pinging = new ManualResetEventSlim();
-            var scanning = new NetworkScanning();
+            scanning ??= new NetworkScanning();
             scanning.networkScanningPingInfoEvent += info => { lock (messages) messages.Add(info.ProgressInfo); if (info.ProgressInfo.StartsWith("Pinging")) pinging.Set(); if (info.ProgressInfo.EndsWith("Aborted")) done.Set(); };
             scanning.networkScanningModbusInfoEvent += info => { };
             scanning.networkScanningEvritorDeviceInfoEvent += info =>
             {
                 lock (messages) messages.Add(info.ProgressInfo);
-                if (info.deviceStatus != null && info.ScanStatus != string.Empty)
+                if (info.deviceStatus != null && !devices.Any(d => d.ipaddress == info.ipaddress))
                     devices.Add(new ScanEvritorDeviceInfoUpdate { deviceStatus = info.deviceStatus, HostName = info.HostName, ipaddress = info.ipaddress });
                 if (info.ProgressInfo == "Evritor devices scanning completed.")
                     done.Set();
@@ -72,14 +72,16 @@ namespace Evritor.Tests
             Assert.Equal("epack-1", found.HostName);
             Assert.Equal("1234567", found.deviceStatus.status.sn);
             Assert.Equal("E1A1", found.deviceStatus.status.deviceID);
-            Assert.Equal("V4.13", found.deviceStatus.version.device);
-            Assert.Equal("V5.04.071", found.deviceStatus.version.boot);
+            Assert.Equal("V413", found.deviceStatus.version.device);
+            Assert.Equal("V504", found.deviceStatus.version.boot);
         }
 
         [Fact]
         public void NetworkScanOfAnEmptyRangeCompletesWithNoDevice()
         {
-            var (devices, messages) = Scan("127.0.0.5", "127.0.0.6");
+            var scanning = new NetworkScanning();
+            Assert.Single(Scan("127.0.0.2", "127.0.0.3", scanning: scanning).devices);
+            var (devices, messages) = Scan("127.0.0.5", "127.0.0.6", scanning: scanning);
             Assert.Empty(devices);
             Assert.Contains("Evritor devices scanning completed.", messages);
         }
@@ -98,7 +100,7 @@ namespace Evritor.Tests
             var http = new HttpManager();
             Evritor.CommonServices.DeviceStatus status = http.GetDeviceStatus("127.0.0.2");
             Assert.Equal("1234567", status.status.sn);
-            Assert.Equal("V4.13", status.version.firmware);
+            Assert.Equal("V413", status.version.firmware);
             Assert.Null(http.GetDeviceStatusWithAutoRetries("127.0.0.9"));
             Assert.False(http.IsDeviceInFUPMode("127.0.0.2"));
             device.Mode = "fup";
@@ -109,7 +111,7 @@ namespace Evritor.Tests
             Assert.False(http.IsTheFirmwareBad("firmware", "127.0.0.2"));
             device.Firmware = "bad";
             Assert.True(http.IsTheFirmwareBad("firmware", "127.0.0.2"));
-            device.Firmware = "V4.13";
+            device.Firmware = "V413";
 
             ScanEvritorDeviceInfoUpdate scan = new EvritorDeviceScanning().PeformEvritorDeviceNetworkScan("127.0.0.2");
             Assert.Equal("epack-1", scan.HostName);

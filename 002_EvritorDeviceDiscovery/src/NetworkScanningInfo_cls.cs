@@ -38,7 +38,7 @@ namespace Evritor.DeviceDiscovery
         public int NoofEvritorDevicesFound { get; set; }
         /// <summary>
         /// NetworkScanning reuses one instance for every event, so this holds the last device found
-        /// until the next one replaces it.
+        /// until the next one replaces it or a new scan clears it.
         /// </summary>
         public DeviceStatus deviceStatus { get; set; }
         public int ProgressValue { get; set; }

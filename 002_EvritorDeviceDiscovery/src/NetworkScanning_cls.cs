@@ -128,6 +128,9 @@ namespace Evritor.DeviceDiscovery
                 _evritorDeviceScanInfo.ScanStatus = string.Empty;
                 _evritorDeviceScanInfo.ProgressInfo = "Evritor Devices Scan using HTTP  Started...";
                 _evritorDeviceScanInfo.ProgressValue = 0;
+                _evritorDeviceScanInfo.deviceStatus = null;
+                _evritorDeviceScanInfo.HostName = null;
+                _evritorDeviceScanInfo.ipaddress = null;
                 networkScanningEvritorDeviceInfoEvent(_evritorDeviceScanInfo);
             }
             // A fresh source is made for each scan, because a finished scan leaves the previous
