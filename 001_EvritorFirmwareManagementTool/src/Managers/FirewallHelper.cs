@@ -26,7 +26,14 @@ namespace Evritor.FirmwareManagementTool.Managers
                 try
                 {
                     dynamic policy = Activator.CreateInstance(policyType);
-                    return policy.FirewallEnabled[policy.CurrentProfileTypes];
+                    int profiles = policy.CurrentProfileTypes;
+                    // FirewallEnabled takes one profile type; the current types are a bit mask.
+                    foreach (int profile in new[] { 1, 2, 4 })
+                    {
+                        if ((profiles & profile) != 0 && policy.FirewallEnabled[profile])
+                            return true;
+                    }
+                    return false;
                 }
                 catch (Exception)
                 {
