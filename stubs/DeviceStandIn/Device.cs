@@ -4,7 +4,7 @@
 // (/status?fmt=json, the home page whose first link names the host, /resetinstrument, the
 // multipart boot upload to /upgrade/boot) and TFTP write requests on UDP port 69, whose files it
 // stores in its folder. Start it with the address it listens on, e.g.
-//   dotnet run --project stubs/DeviceStandIn -- 127.0.0.2 E1A1 1234567 V5.04.071 V4.13 V4.13 operating epack-1 files
+//   dotnet run --project stubs/DeviceStandIn -- 127.0.0.2 E1A1 1234567 V504 V413 V413 operating epack-1 files
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,7 @@ namespace Evritor.DeviceStandIn
     public class Device : IDisposable
     {
         public string Address, TypeId, Serial, Boot, Firmware, DeviceVersion, Mode, HostName, Folder;
-        /// <summary>The software version in hex as the device reports it; by default the device version's digits ("V4.13" gives "0413").</summary>
+        /// <summary>The software version in hex as the device reports it; by default the device version's digits ("V413" gives "0413").</summary>
         public string VendorId = "341", HardwareVersion = "1", SoftwareVersion;
         /// <summary>Number of /resetinstrument requests received.</summary>
         public int Resets;
