@@ -1,9 +1,10 @@
 // Plain stand-in for a controller on the network, for trying the tool without hardware. A device
 // is not rebuilt: this answers, from the identity it is started with, what the tool asks of one:
 // ping (the machine answers), the Modbus TCP echo (function 8) on port 502, HTTP on port 80
-// (/status?fmt=json, the home page whose first link names the host, /resetinstrument, the
-// multipart boot upload to /upgrade/boot) and TFTP write requests on UDP port 69, whose files it
-// stores in its folder. Start it with the address it listens on, e.g.
+// (/status?fmt=json, the home page whose first link names the host, /resetinstrument, which
+// restarts it in operating mode, the multipart boot upload to /upgrade/boot) and TFTP write
+// requests on UDP port 69, whose files it stores in its folder. Start it with the address it
+// listens on, e.g.
 //   dotnet run --project stubs/DeviceStandIn -- 127.0.0.2 E1A1 1234567 V504 V413 V413 operating epack-1 files
 using System;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ namespace Evritor.DeviceStandIn
         public string Address, TypeId, Serial, Boot, Firmware, DeviceVersion, Mode, HostName, Folder;
         /// <summary>The software version in hex as the device reports it; by default the device version's digits ("V413" gives "0413").</summary>
         public string VendorId = "341", HardwareVersion = "1", SoftwareVersion;
-        /// <summary>Number of /resetinstrument requests received.</summary>
+        /// <summary>Number of /resetinstrument requests received; a reset restarts the device in operating mode.</summary>
         public int Resets;
         private HttpListener http;
         private TcpListener modbus;
@@ -113,6 +114,7 @@ namespace Evritor.DeviceStandIn
                 else if (path == "/resetinstrument")
                 {
                     Interlocked.Increment(ref Resets);
+                    Mode = "operating";
                     body = "<html><body>Resetting</body></html>";
                 }
                 else if (path == "/upgrade/boot" && context.Request.HttpMethod == "POST")

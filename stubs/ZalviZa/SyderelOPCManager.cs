@@ -15,6 +15,8 @@ namespace ZalviZa
         private class Device
         {
             public string Ip = string.Empty, Address = "1", Mode = "Auto", Baud = "19200", HttpServer = "0", State = "operating";
+            /// <summary>255.255.255.0, written as a number as clone files hold addresses.</summary>
+            public string SubnetMask = "4294967040", IPMode = "0";
             public Dictionary<string, string> Items = new Dictionary<string, string>();
         }
 
@@ -169,15 +171,16 @@ namespace ZalviZa
 
         /// <summary>
         /// The clone holds the device's comms parameters and OPC items, one "name,type,value" a
-        /// line; addresses are written as numbers, as clone files hold them.
+        /// line; addresses are written as numbers, as clone files hold them. An item restored under
+        /// a comms name the device writes itself, such as its IP address, is not written twice.
         /// </summary>
         public void GetCloneFileFromDevice(string opcRoot, string cloneFile, out string status)
         {
             Device device = Find(opcRoot);
-            var lines = new List<string> { "Comms.Address,0," + device.Address, "Comms.Mode,0," + device.Mode, "Comms.Baud,0," + device.Baud };
+            var lines = new List<string> { "Comms.Address,0," + device.Address, "Comms.Mode,0," + device.Mode, "Comms.Baud,0," + device.Baud, "Comms.Subnet_Mask,0," + device.SubnetMask, "Comms.IPMode,0," + device.IPMode };
             if (System.Net.IPAddress.TryParse(device.Ip, out System.Net.IPAddress ip))
                 lines.Add("Comms.IP_address,0," + ip.GetAddressBytes().Aggregate(0L, (sum, part) => sum * 256 + part));
-            lines.AddRange(device.Items.Select(i => i.Key + ",0," + i.Value));
+            lines.AddRange(device.Items.Where(i => !lines.Any(l => l.StartsWith(i.Key + ","))).Select(i => i.Key + ",0," + i.Value));
             File.WriteAllLines(cloneFile, lines);
             status = cloneFile;
             Log("Clone of " + opcRoot + " saved to " + cloneFile);
@@ -209,6 +212,8 @@ namespace ZalviZa
                 if (parts[0] == "Comms.Address") device.Address = parts[2];
                 else if (parts[0] == "Comms.Mode") device.Mode = parts[2];
                 else if (parts[0] == "Comms.Baud") device.Baud = parts[2];
+                else if (parts[0] == "Comms.Subnet_Mask") device.SubnetMask = parts[2];
+                else if (parts[0] == "Comms.IPMode") device.IPMode = parts[2];
                 else device.Items[parts[0]] = parts[2];
             }
         }
