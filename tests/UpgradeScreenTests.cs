@@ -28,9 +28,18 @@ namespace Evritor.Tests
                 byte[] index = System.Text.Encoding.ASCII.GetBytes("[General]\r\nNumDevices=0\r\n");
                 request.Response.OutputStream.Write(index, 0, index.Length);
                 request.Response.Close();
+                // The next download breaks off after its first bytes.
+                request = server.GetContext();
+                request.Response.ContentLength64 = 100;
+                request.Response.OutputStream.Write(index, 0, 10);
+                request.Response.OutputStream.Flush();
+                request.Response.Abort();
             }) { IsBackground = true }.Start();
             var checkForUpdates = new CheckForUpdates();
             checkForUpdates.DownloadINIfile("http://127.0.0.1:18080/firmware/itools_ver.txt").Wait();
+            Assert.Equal("[General]\r\nNumDevices=0\r\n", File.ReadAllText(checkForUpdates.Directory_path + "\\" + "Deviceindex.ini"));
+
+            Assert.False(checkForUpdates.DownloadINIfile("http://127.0.0.1:18080/firmware/itools_ver.txt").Result);
             server.Stop();
             Assert.Equal("[General]\r\nNumDevices=0\r\n", File.ReadAllText(checkForUpdates.Directory_path + "\\" + "Deviceindex.ini"));
         }
@@ -58,6 +67,12 @@ namespace Evritor.Tests
             Assert.Equal(string.Empty, errors["StartIPAddressField1"]);
             Assert.Equal(string.Empty, scan.StartIPAddressField1);
             Assert.False(scan.ScanEnableDisable);
+
+            scan.StartIPAddressField1 = "127";
+            scan.StartIPAddressField7 = "2";
+            scan.StartIPAddressField3 = "1";
+            Assert.Equal(string.Empty, errors["StartIPAddressField3"]);
+            Assert.True(scan.ScanEnableDisable);
         }
 
         [Fact]
@@ -69,6 +84,28 @@ namespace Evritor.Tests
             Assert.Equal("192.168.1.254", string.Join(".", scan.StartIPAddressField5, scan.StartIPAddressField6, scan.StartIPAddressField7, scan.StartIPAddressField8));
             new NetworkScanningViewModel(scan, new DeviceDiscoveryNotificationService(), null).UpdateStartIPandEndIP("10.1.6.9", "255.255.252.0");
             Assert.Equal("10.1.7.254", string.Join(".", scan.StartIPAddressField5, scan.StartIPAddressField6, scan.StartIPAddressField7, scan.StartIPAddressField8));
+        }
+
+        [Fact]
+        public void UpgradePackageWithAFolderIsUnpacked()
+        {
+            string package = Path.Combine(Directory.CreateTempSubdirectory().FullName, "V601.upf");
+            using (var zip = System.IO.Compression.ZipFile.Open(package, System.IO.Compression.ZipArchiveMode.Create))
+            {
+                zip.CreateEntry("docs/");
+                using (var writer = new StreamWriter(zip.CreateEntry("docs/changes.txt").Open()))
+                    writer.Write("changes");
+            }
+            var viewModel = new FirmwareUpgradeOptionsViewModel();
+            try
+            {
+                Assert.True(viewModel.UpdateFirmwareDatawithUPFfileInfo(package));
+                Assert.Equal("changes", File.ReadAllText(Path.Combine(viewModel.GetTheNormalUpfFileExtractPath(), "docs", "changes.txt")));
+            }
+            finally
+            {
+                viewModel.StopZeroConfService();
+            }
         }
 
         [Fact]

@@ -108,7 +108,7 @@ namespace Evritor.FirmwareManagementTool.Model
         {
             set
             {
-                _isEdited = value; Notify("IsSaved");
+                _isEdited = value; Notify("IsEdited");
             }
             get
             {

@@ -258,7 +258,7 @@ namespace Evritor.FirmwareManagementTool.Model
         /// WPF calls this indexer per validated binding, and it has side effects. It sets
         /// ScanEnableDisable and may rewrite the property by clearing or clamping it. That rewrite
         /// raises Notify, which can run this indexer again. Any exception, such as Convert.ToInt32
-        /// on empty or oversized text, is swallowed and reported as no error.
+        /// on empty or oversized text, turns scan off and is reported as no error.
         /// </summary>
         public string this[string propertyName]
         {
@@ -332,9 +332,8 @@ namespace Evritor.FirmwareManagementTool.Model
                                 ScanEnableDisable = false;
                             }
                             int endIPAddressField = Convert.ToInt32(this.StartIPAddressField7);
-                            // Zero skips the range check. A smaller start returns early without
-                            // calling EnableDisableScanButton. Only an equal value or zero reaches
-                            // it.
+                            // Zero skips the range check. A start above the end returns the range
+                            // error; any other value reaches EnableDisableScanButton.
                             if (iStartIPAddressField > 0)
                             {
                                 if (iStartIPAddressField > endIPAddressField)
@@ -344,6 +343,7 @@ namespace Evritor.FirmwareManagementTool.Model
                                 }
                                 else if (iStartIPAddressField < endIPAddressField)
                                 {
+                                    EnableDisableScanButton();
                                     return String.Empty;
                                 }
                             }
@@ -387,6 +387,7 @@ namespace Evritor.FirmwareManagementTool.Model
                                 }
                                 else if (iStartIPAddressField3 < endIPAddressField3)
                                 {
+                                    EnableDisableScanButton();
                                     return String.Empty;
                                 }
                             }
@@ -528,6 +529,7 @@ namespace Evritor.FirmwareManagementTool.Model
                 }
                 catch (Exception)
                 {
+                    ScanEnableDisable = false;
                     return String.Empty;
                 }
             }
@@ -548,8 +550,8 @@ namespace Evritor.FirmwareManagementTool.Model
         /// <summary>
         /// This only ever turns scan on, never off; turning it off is left to the indexer branches.
         /// It requires all eight fields non-empty, so fields 5 and 6 must already have been copied.
-        /// Field 1 must also be above 0 and the timeout at least 500. Octets 2 to 8 are not
-        /// range-checked here. Parse failures leave the current state unchanged.
+        /// Field 1 must also be above 0, the timeout at least 500, and start octets 3 and 4 no
+        /// greater than end octets 7 and 8. Parse failures leave the current state unchanged.
         /// </summary>
         private void EnableDisableScanButton()
         {
@@ -557,7 +559,8 @@ namespace Evritor.FirmwareManagementTool.Model
             {
                 try
                 {
-                    if (Int32.Parse(this.StartIPAddressField1) > 0 && Int32.Parse(this.TimeOut) > 499)
+                    if (Int32.Parse(this.StartIPAddressField1) > 0 && Int32.Parse(this.TimeOut) > 499
+                        && Int32.Parse(this.StartIPAddressField3) <= Int32.Parse(this.StartIPAddressField7) && Int32.Parse(this.StartIPAddressField4) <= Int32.Parse(this.StartIPAddressField8))
                     {
                         this.ScanEnableDisable = true;
                     }

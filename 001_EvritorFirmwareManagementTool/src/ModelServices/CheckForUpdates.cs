@@ -54,7 +54,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                 // If any part of the above failed in any way so that the download was not sucessful,
                 // restore the backup, if we have one.
                 var info = new FileInfo(deviceIndexFile);
-                if (info.Length < 1 )
+                if (!sucess || !info.Exists || info.Length < 1 )
                 {
                     if (deviceIndexFileWeMadeABackup)
                     {

@@ -405,10 +405,9 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 
                 foreach (FirmwareUpgradeData sitem in firmwareupgradedata)
                 {
-                    // The start values matter. The callee overwrites the firmware flag only for a
-                    // boot package (false) or a compatible device (true); in every other case this
-                    // start value is what gets counted.
-                    bool bWillRequireUpgrade = true;
+                    // The callee sets the firmware flag only for a compatible device, so only such
+                    // a device is counted.
+                    bool bWillRequireUpgrade = false;
                     bool bWillRequireUpgradeFromBootloader = false;
 
                     UpdateSuggestedUpgradeInfo(sitem, VersionToUpgrade, VersionToUpgradeHex, 
@@ -610,7 +609,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 
             try
             {
-                var iToolsKey = Registry.LocalMachine.OpenSubKey("Software\\Evritor\\Install History\\iTools", false);
+                using var iToolsKey = Registry.LocalMachine.OpenSubKey("Software\\Evritor\\Install History\\iTools", false);
                 string[] keyNames = iToolsKey.GetValueNames();
 
                 string regKeyValue = iToolsKey.GetValue(null).ToString();

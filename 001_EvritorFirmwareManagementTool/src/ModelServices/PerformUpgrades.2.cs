@@ -74,8 +74,8 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         public void Execute_Upgrade(ObservableCollection<FirmwareUpgradeData> firmwareupgradedata, UIFirmwareupgradedata uifirmwaredata,
             string upfFilePath,  string upfFileExtractPath,  ViewModels.FirmwareUpgradeOptionsViewModel firmwareUpgradeOptionsViewModel, BackgroundWorker worker)
         {
-            // Any exception ends the processing of every remaining device. It is only written to
-            // the error log.
+            // Any exception ends the processing of every remaining device. It is written to the
+            // error log, and the device being processed is released.
             try
             {
                 bool isDeviceSelected = false;
@@ -89,6 +89,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     {
                         MessageDialog.Show("Evritor Firmware Manangement Tool", "Upgrade", "No device is discovered. Please Do Device Discovery", JaldeMex.BrandIdentity.Windows.MessageDialogButtonGroup.Ok, JaldeMex.BrandIdentity.Windows.MessageDialogResult.Cancel, JaldeMex.BrandIdentity.Windows.MessageDialogImage.Warning);
                     }));
+                    return;
                 }
 
                 // A .upf path is required only for a firmware update. Clone-file-only mode may run
@@ -323,7 +324,32 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             catch (Exception ex)
             {
                 LogManager.WriteErrorLog("PerformUpgrades.cs", "UpgradeFirmware", ex);
+                EndRunAfterException(uifirmwaredata, firmwareUpgradeOptionsViewModel);
             }
+        }
+
+        /// <summary>
+        /// After an exception ended a run: the device it was upgrading counts as failed, and the
+        /// in-progress flag, buttons, row editing and log prefix that its run set are released.
+        /// </summary>
+        private void EndRunAfterException(UIFirmwareupgradedata uifirmwaredata, ViewModels.FirmwareUpgradeOptionsViewModel firmwareUpgradeOptionsViewModel)
+        {
+            if (ViewModels.FirmwareUpgradeOptionsViewModel.UpgradeInProgress)
+            {
+                firmwareUpgradeOptionsViewModel.upgradeFailedCount++;
+            }
+            firmwareUpgradeOptionsViewModel.EnableDisableUpgradeInProgressFlag(false);
+            LogManager.UpdateDeviceName("");
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                firmwareUpgradeOptionsViewModel.updateUpgradeStatus();
+                firmwareUpgradeOptionsViewModel.IsBrowseExitButtonEnable = true;
+                firmwareUpgradeOptionsViewModel.IsUpgradeExitButtonEnableForLoadCloneFile = true;
+                if (uifirmwaredata.firmwaredata != null)
+                {
+                    uifirmwaredata.firmwaredata.EnableDisableGridRowEditing = true;
+                }
+            }));
         }
 
         /// <summary>
@@ -413,8 +439,10 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     {
                         MessageDialog.Show("Evritor Firmware Manangement Tool", "Upgrade", "No device is discovered. Please Do Device Discovery", JaldeMex.BrandIdentity.Windows.MessageDialogButtonGroup.Ok, JaldeMex.BrandIdentity.Windows.MessageDialogResult.Cancel, JaldeMex.BrandIdentity.Windows.MessageDialogImage.Warning);
                     }));
+                    return;
                 }
 
+                ResetPreviousUpgradeStatusAndProgressStatus(firmwareupgradedata);
                 foreach (FirmwareUpgradeData item in firmwareupgradedata)
                 {
                     if (item.SelectForUpgrade)
@@ -516,6 +544,10 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 
                                 //to Enable User Interface once upgrade is finished
                                 firmwareUpgradeOptionsViewModel.EnableDisableUpgradeInProgressFlag(false);
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    firmwareUpgradeOptionsViewModel.UpdateUpgradeSuggestedStatusWhenUpgradeFailed(item);
+                                }));
                             }
                         }
                         else
@@ -560,6 +592,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                                 item.EnableDisableGridRowDetailsCloneFileBrowseButton = true;
                             }
                             firmwareUpgradeOptionsViewModel.IsUpgradeExitButtonEnableForLoadCloneFile = true;
+                            item.SelectForUpgrade = false;
                         }));
 
                         LogManager.UpdateDeviceName("");
@@ -577,6 +610,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             catch (Exception ex)
             {
                 LogManager.WriteErrorLog("PerformUpgrades.cs", "UpgradeFirmware", ex);
+                EndRunAfterException(uifirmwaredata, firmwareUpgradeOptionsViewModel);
             }
         }
 
@@ -759,8 +793,17 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     return false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.WriteErrorLog("PerformUpgrades.cs", "Execute_FirmwareUpgrade", ex);
+                uifirmwaredata.Status = "Upgrade Failed";
+                uifirmwaredata.Progressinfo = "Upgrade is unsuccessful";
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    item.StatusColumnToolTip = "Upgrade is unsuccessful";
+                    item.LogItems = item.LogItems + "Upgrade is unsuccessful. Please check Log for more information" + Environment.NewLine;
+                }));
+                worker.ReportProgress(uifirmwaredata.Percentage, uifirmwaredata);
                 return false;
             }
         }

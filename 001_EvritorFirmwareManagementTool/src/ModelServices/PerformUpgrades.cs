@@ -59,6 +59,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         MessageDialog.Show("Evritor Firmware Manangement Tool", "Firmware Upgrade", "No device is discovered. Please Do Device Discovery", MessageDialogButtonGroup.OK, MessageDialogResult.OK, MessageDialogImage.Warning, null);
 
                     }));
+                    return;
                 }
 
 
@@ -340,8 +341,6 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         }
                     }
 
-                    // Also shown after the "no device discovered" warning, because an empty
-                    // collection selects nothing and the method carries on to here.
                     if (!isDeviceSelectedForUpgrade)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -361,6 +360,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                 // Any exception ends the whole run; devices after the one being processed are not
                 // attempted.
                 LogManager.WriteErrorLog("PerformUpgrades.cs", "UpgradeFirmware", e);
+                EndRunAfterException(uifirmwaredata, firmwareUpgradeOptionsViewModel);
             }
         }
 
@@ -474,6 +474,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         MessageDialog.Show("Evritor Firmware Manangement Tool", "Boot Upgrade", "No device is discovered.  Please Do Device Discovery", MessageDialogButtonGroup.OK, MessageDialogResult.OK, MessageDialogImage.Warning, null);
 
                     }));
+                    return;
                 }
 
 
@@ -497,6 +498,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     return;
                 }
 
+                ResetPreviousUpgradeStatusAndProgressStatus(firmwareupgradedata);
                 using (var firmwaredata = firmwareupgradedata.GetEnumerator())
                 {
                     while (firmwaredata.MoveNext())
@@ -691,8 +693,30 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             {
                 // Any exception ends the whole run, and the remaining devices are not attempted.
                 LogManager.WriteErrorLog("PerformUpgrades.cs", "UpgradeFirmware", e);
+                EndRunAfterException(uifirmwaredata, firmwareUpgradeOptionsViewModel);
             }
             
+        }
+
+        /// <summary>
+        /// After an exception ended a run: the device it was upgrading counts as failed, and the
+        /// in-progress flag, buttons, row and log prefix that its run set are released.
+        /// </summary>
+        private void EndRunAfterException(UIFirmwareupgradedata uifirmwaredata, FirmwareUpgradeOptionsViewModel firmwareUpgradeOptionsViewModel)
+        {
+            if (FirmwareUpgradeOptionsViewModel.UpgradeInProgress)
+            {
+                firmwareUpgradeOptionsViewModel.upgradeFailedCount++;
+            }
+            firmwareUpgradeOptionsViewModel.EnableDisableUpgradeInProgressFlag(false);
+            LogManager.UpdateDeviceName("");
+            System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            {
+                firmwareUpgradeOptionsViewModel.updateUpgradeStatus();
+                firmwareUpgradeOptionsViewModel.IsBrowseExitButtonEnable = true;
+                firmwareUpgradeOptionsViewModel.IsUpgradeExitButtonEnableForLoadCloneFile = true;
+                uifirmwaredata.firmwaredata?.ReenableAllAfterEndOfUpgradeOperation();
+            }));
         }
 
 

@@ -286,7 +286,7 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
 
         private void TemplateSelectionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            String value = ((ComboBox)sender).SelectedValue.ToString();
+            String value = ((ComboBox)sender).SelectedValue?.ToString();
             _firmwareUpgradeOptionsViewModel.EnableDisableCloneFileBrowseButton(value);
             
         }

@@ -263,7 +263,7 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
 
         private void TemplateSelectionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var templatename = ((Selector)sender).SelectedValue.ToString();
+            var templatename = ((Selector)sender).SelectedValue?.ToString();
             _firmwareUpgradeOptionsViewModel.EnableDisableCloneFileBrowseButton(templatename);
         }
 
@@ -315,13 +315,14 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
                     this.TemplateSelectionGroupBox.IsEnabled = true;
                     ComboboxTemplateSelection.SelectedIndex = 0;
                     // Unlike the Add and Save refreshes, this one also hands the first name to the
-                    // view model. Any failure while reading names is swallowed, so construction
+                    // view model. Any failure while reading names is logged, so construction
                     // still completes with whatever the combobox held.
                     _firmwareUpgradeOptionsViewModel.SelectedComboboxTemplateItem = _comboboxTemplateData[0];
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Evritor.UpgradeUtility.LogManager.WriteErrorLog("FirmwareUpgradeOptions.xaml.cs", "UpdateTemplateSelectionComboboxFromDisk", ex);
             }
         }
 

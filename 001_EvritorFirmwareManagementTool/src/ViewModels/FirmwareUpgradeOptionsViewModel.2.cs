@@ -414,8 +414,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     {
                         SyderelOPCService syderelOPCservice = new SyderelOPCService();
                         syderelOPCservice.LoadOPCServerAndEnableHTTPservice(firmwareDiagdata);
+                            Thread.Sleep(1000);
                             Application.Current.Dispatcher.Invoke(() => {
-                                Thread.Sleep(1000);
                                 firmwareDiagdata.DiagnosticInfo.ProgressInfo = "Fetching Device Status.Please wait...";
                                 firmwareDiagdata.DiagnosticInfo.Progress = 50;
                             });
@@ -425,8 +425,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                             doorDeviceStatus = httpManager.GetDeviceStatus(firmwareDiagdata.DeviceInfo.IP);                            
                             if (doorDeviceStatus != null)
                                 break;
+                                Thread.Sleep(1000);
                                 Application.Current.Dispatcher.Invoke(() => {
-                                    Thread.Sleep(1000);
                                     firmwareDiagdata.DiagnosticInfo.ProgressInfo = "unsuccessful in getting Device Status. Retrying...";
                                     firmwareDiagdata.DiagnosticInfo.Progress = 75;
                                 });                                
@@ -489,6 +489,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             catch (Exception)
             {
                 LogManager.WriteMessage("Error while getting diagnostic information");
+                firmwareDiagdata.DiagnosticsInProgress = false;
             }
         }
 
@@ -836,8 +837,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     refreshButtonProgressbarView = new RefreshButtonProgressbarView(this);
                     refreshButtonProgressbarView.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                     refreshButtonProgressbarView.Show();
-                    // The whole pass holds _upgradeCollectionsLock, so discovery merges wait until
-                    // the refresh ends.
+                    // The whole pass holds _upgradeCollectionsLock, but for the removals on the UI
+                    // thread, so discovery merges wait until then.
                     Task.Run(() =>
                     {
                         lock (_upgradeCollectionsLock)
@@ -870,20 +871,33 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     {
                                         // The removal runs on the dispatcher because the
                                         // collection is bound to the UI.
-                                        Application.Current.Dispatcher.Invoke(() => {
-                                            FirmwareUpgradeData itemToRemove = Firmwareupgradedata.ElementAt(index);
-                                            if (itemToRemove.Status == "Available" && !itemToRemove.IsTheDeviceAddedbyNetworkScanning)
-                                            {
-                                                Firmwareupgradedata.Remove(itemToRemove);
-                                            }
-                                            RefreshCommandDeviceUpdateStatusInfo = "Updating device " + deviceUpdateinui + " of " + count;
-                                           
-                                        });
+                                        // The lock is let go while the UI thread runs the removal,
+                                        // as the handlers on that thread take it too.
+                                        bool removed = false;
+                                        FirmwareUpgradeData itemToRemove = Firmwareupgradedata.ElementAt(index);
+                                        Monitor.Exit(_upgradeCollectionsLock);
+                                        try
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() => {
+                                                if (itemToRemove.Status == "Available" && !itemToRemove.IsTheDeviceAddedbyNetworkScanning)
+                                                {
+                                                    Firmwareupgradedata.Remove(itemToRemove);
+                                                    removed = true;
+                                                }
+                                                RefreshCommandDeviceUpdateStatusInfo = "Updating device " + deviceUpdateinui + " of " + count;
+                                            });
+                                        }
+                                        finally
+                                        {
+                                            Monitor.Enter(_upgradeCollectionsLock);
+                                        }
                                         // Example: device 3 of 4 gives Math.Round(3 / 4f * 100) =
                                         // 75.
                                         double progressvalue = Math.Round((deviceUpdateinui / (float)count) * 100);
                                         RefreshCommandDeviceUpdateStatusProgressValue = (int)progressvalue;
-                                        index--;
+                                        // Only a removal moves the next device into this slot.
+                                        if (removed)
+                                            index--;
                                         if (cancellationToken.IsCancellationRequested)
                                             break;
                                         if (deviceUpdateinui == count)
@@ -893,7 +907,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                 }
                             }
                             // The progress window is closed on the UI thread that created it.
-                            Application.Current.Dispatcher.Invoke(() =>
+                            Application.Current.Dispatcher.InvokeAsync(() =>
                             {
                                 refreshButtonProgressbarView.Close();
                             });
@@ -954,7 +968,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                             {
                                 foreach (ZipArchiveEntry zipArchive_entry in archive.Entries)
                                 {
-                                    zipArchive_entry.ExtractToFile(GetEntryExtractPath(_upfExtractPath, zipArchive_entry));                                
+                                    if (zipArchive_entry.Name.Length > 0)
+                                        zipArchive_entry.ExtractToFile(GetEntryExtractPath(_upfExtractPath, zipArchive_entry));
                                 }
                             }
                         }
@@ -1613,7 +1628,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// <summary>
         /// Non-interactive form of the browse command. UPFFilePath is set even when the file does
         /// not exist. Extraction then is skipped, but the device list is still re-evaluated against
-        /// the current extract folder. Any exception is ignored.
+        /// the current extract folder. Any exception is logged.
         /// </summary>
         public void UpdateFirmwareDatawithUPFfileInfo(string path)
         {
@@ -1635,7 +1650,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     {
                         foreach (ZipArchiveEntry zipArchive_entry in archive.Entries)
                         {
-                            zipArchive_entry.ExtractToFile(GetEntryExtractPath(_upfExtractPath, zipArchive_entry));                            
+                            if (zipArchive_entry.Name.Length > 0)
+                                zipArchive_entry.ExtractToFile(GetEntryExtractPath(_upfExtractPath, zipArchive_entry));
                         }
                     }
                 }
@@ -1643,6 +1659,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             }
             catch (Exception exceptionObj)
             {
+                LogManager.WriteMessage(" Error while Opening Getting Upf File " + UPFFilePath + ": " + exceptionObj.Message);
             }
         }
 
@@ -1681,6 +1698,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             // The comparison ignores case because Windows paths are case-insensitive.
             if (!destinationPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
                 throw new IOException("Upgrade package entry lies outside the extract folder: " + entry.FullName);
+            // An entry in a subfolder needs that folder first.
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
             return destinationPath;
         }
 

@@ -338,8 +338,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             {
                 InitializeServices();
                 // The handler is attached before the service starts, so early discovery events are
-                // not missed. Any exception is only written to the console, which leaves a partly
-                // set up view model.
+                // not missed. Any exception is written to the log, and leaves a partly set up view
+                // model.
                 zeroConfDeviceInfoService.DeviceDiscoveryInfoUpdateEvent += UpdateFirmwareData;
                 ButtonCommandAction();
                 zeroConfDeviceInfoService.StartZeroConfigService();
@@ -347,7 +347,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message);
+                LogManager.WriteErrorLog("FirmwareUpgradeOptionsViewModel.cs", "FirmwareUpgradeOptionsViewModel", e);
             }
         }
                
@@ -507,7 +507,9 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                 firmwareDiagdata.DiagnosticInfo.Progress = 100;
                             });
                         }
-                        else
+                        // The password and passcode branches above have already said why and ended
+                        // the run.
+                        else if (firmwareDiagdata.DiagnosticsInProgress)
                         {
                             System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -524,8 +526,9 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             catch (Exception)
             {
                 // An exception thrown inside the task comes back through the await and ends up
-                // here.
+                // here, and the device can be queried again.
                 LogManager.WriteMessage("Error while getting diagnostic information");
+                firmwareDiagdata.DiagnosticsInProgress = false;
             }
         }
         internal void EnableDisableTemplateButtons()
@@ -1005,8 +1008,9 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     // starts. Once it is running, the loop checks the token itself.
                     Task.Run(() =>
                     {
-                        // The collection lock is held for the whole pass. Discovery events and
-                        // progress reports that take the same lock wait until the refresh ends.
+                        // The collection lock is held for the whole pass, except while the UI thread
+                        // runs a removal. Discovery events and progress reports that take the same
+                        // lock on the UI thread wait until then.
                         lock (_upgradeCollectionsLock)
                         {
                             // The total is taken once, before any removal, so the "n of m" text
@@ -1044,22 +1048,30 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     if (!isReplyReceived) //Not even a single reply is received from the device.
                                     {
                                         bool removed = false;
-                                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                                        FirmwareUpgradeData currentdata = Firmwareupgradedata.ElementAt(index);
+                                        Monitor.Exit(_upgradeCollectionsLock);
+                                        try
                                         {
-                                            FirmwareUpgradeData currentdata = Firmwareupgradedata.ElementAt(index);
-                                            // An unreachable device leaves the list when its
-                                            // status is not exactly "Available" or when network
-                                            // scanning added it. A discovered device showing
-                                            // "Available" stays.
-                                            if ((currentdata.Status != "Available") 
-                                                    || (currentdata.IsTheDeviceAddedbyNetworkScanning))
+                                            System.Windows.Application.Current.Dispatcher.Invoke(() =>
                                             {
-                                                Firmwareupgradedata.Remove(currentdata);
-                                                removed = true;
-                                            }
+                                                // An unreachable device leaves the list when its
+                                                // status is not exactly "Available" or when network
+                                                // scanning added it. A discovered device showing
+                                                // "Available" stays.
+                                                if ((currentdata.Status != "Available") 
+                                                        || (currentdata.IsTheDeviceAddedbyNetworkScanning))
+                                                {
+                                                    Firmwareupgradedata.Remove(currentdata);
+                                                    removed = true;
+                                                }
 
-                                            RefreshCommandDeviceUpdateStatusInfo = "Updating device " + deviceUpdateinui.ToString() + " of " + totalNumberOfDevices.ToString();
-                                        });
+                                                RefreshCommandDeviceUpdateStatusInfo = "Updating device " + deviceUpdateinui.ToString() + " of " + totalNumberOfDevices.ToString();
+                                            });
+                                        }
+                                        finally
+                                        {
+                                            Monitor.Enter(_upgradeCollectionsLock);
+                                        }
                                        
                                         // Progress counts only devices that gave no reply. For
                                         // example, the 2nd unanswered device out of 3 gives 100 *
@@ -1094,7 +1106,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                 }
 
                             }
-                            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                            System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                             {
                                 refreshButtonProgressbarView.Close();
                             });
@@ -1220,6 +1232,11 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                        // A false result means the file was missing or could not be extracted.
                        if(!UpdateFirmwareDatawithUPFfileInfo(filename))
                        {
+                            if (File.Exists(filename))
+                            {
+                                // An existing file that could not be extracted gets the corrupt-file dialog below.
+                                throw new InvalidDataException(filename);
+                            }
                             LogManager.WriteMessage(UPFFilePath + ":File does not exits.Please Check");
                        }
                    }
@@ -2452,11 +2469,16 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                             {
                                 continue;
                             }
-                            entry.ExtractToFile(path1);
+                            // A folder entry, whose name ends in a separator, only makes its folder.
+                            Directory.CreateDirectory(Path.GetDirectoryName(path1));
+                            if (entry.Name.Length > 0)
+                            {
+                                entry.ExtractToFile(path1);
+                            }
                         }
                         // Becomes true only once the archive opened and every entry was handled
                         // without an exception. A missing file or an unreadable archive leaves it
-                        // false, and the browse command logs that case.
+                        // false; the browse command logs the first and reports the second.
                         isUpfFileToDevelopmentBuild = true;
                     }
                 }

@@ -86,9 +86,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                 if (senderComboBox != null && senderTextBox != null)
                                 {
                                     senderComboBox.Items.Add(ipAddress);
-                                    // If the same address appears twice, Add throws, and the catch
-                                    // below then ends the enumeration of all remaining interfaces.
-                                    map.Add(ipAddress, subMask);
+                                    // An address that appears twice keeps the last mask found.
+                                    map[ipAddress] = subMask;
                                     if (!ipAddress.Contains("127.0.0.1"))
                                     {
                                         senderComboBox.SelectedItem = ipAddress;
@@ -138,7 +137,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             string networkAddress = this.GetNetworkAddress(ipAdd, subnetMask);
             string[] networkData = networkAddress.Split('.');
             // Start scanning from the first host address after the network address.
-            networkData[3] = "1";
+            networkData[3] = (int.Parse(networkData[3]) + 1).ToString();
             // Update first noof network segments.
             _networkScanInfo.StartIPAddressField1 = networkData[0];
             _networkScanInfo.StartIPAddressField2 = networkData[1];
@@ -157,9 +156,11 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 int count = int.Parse(networkData[2]) + dummy;
                 subnetMaskData[2] = count.ToString();
             }
-            // The last octet is capped at 254 so the broadcast address is not scanned.
+            else
+                subnetMaskData[2] = networkData[2];
+            // The last octet ends before the subnet's broadcast address, so it is not scanned.
             if (int.Parse(subnetMaskData[3]) < 255)
-                subnetMaskData[3] = "254";
+                subnetMaskData[3] = (int.Parse(networkData[3]) + 253 - int.Parse(subnetMaskData[3])).ToString();
             // Update second noof network segments.
             _networkScanInfo.StartIPAddressField5 = subnetMaskData[0];
             _networkScanInfo.StartIPAddressField6 = subnetMaskData[1];

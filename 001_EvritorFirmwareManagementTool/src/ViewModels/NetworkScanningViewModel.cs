@@ -111,7 +111,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                 if (senderComboBox != null && senderTextBox != null)
                                 {
                                     senderComboBox.Items.Add(ipAddress);
-                                    map.Add(ipAddress, subnetMask);
+                                    map[ipAddress] = subnetMask;
 
                                     //     Make the non-loopback interface the default selected value.
                                     if (ipAddress.Contains("127.0.0.1") == false)
@@ -176,7 +176,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             string[] networkaddressparts = networkaddress.Split('.');
 
             //skips network interface ip
-            networkaddressparts[3] = "1";
+            networkaddressparts[3] = (int.Parse(networkaddressparts[3]) + 1).ToString();
 
             //Update the start IP as Network IP
             _networkScanInfo.StartIPAddressField1 = networkaddressparts[0];
@@ -201,8 +201,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
             if (int.Parse(subNetMaskParts[3]) < 255)
             {
-                // Using 254 keeps the .255 broadcast address out of the range.
-                subNetMaskParts[3] = "254";
+                // The range ends on the last host before the subnet's broadcast address.
+                subNetMaskParts[3] = (int.Parse(networkaddressparts[3]) + 253 - int.Parse(subNetMaskParts[3])).ToString();
             }
 
             _networkScanInfo.StartIPAddressField5 = subNetMaskParts[0];

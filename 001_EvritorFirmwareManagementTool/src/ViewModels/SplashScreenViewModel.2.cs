@@ -48,7 +48,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
                 // A missing key or default value, or a version string without a dot, throws and is
                 // reported as false.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools", false);
+                using RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools", false);
                 string[] keys = key.GetValueNames();
                 string versionString=key.GetValue(null).ToString();
 

@@ -63,7 +63,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             int minMinorVersion = 87;
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools", false);
+                using RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools", false);
                 key.GetValueNames();
                string version = key.GetValue(null).ToString();
                 string[] strings = version.Split('.');

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Windows.Controls;
 using System.Xml.Serialization;
@@ -96,7 +97,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     {
                         return;
                     }
-                    else if (!IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName))
+                    else if (!IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName.Contains("_") ? ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__") : firmwareTemplateInfo.TemplateName))
                     {
                         FirmwareTemplateInfo template = new FirmwareTemplateInfo();
                         if (firmwareTemplateInfo.TemplateName.Contains("_"))
@@ -179,6 +180,8 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
             try
             {
                 string templateName = string.Empty;
+                // Each removal asks again.
+                isUserSelectedToRemoveTemplate = false;
                 foreach (FirmwareTemplateInfo firmwareTemplate in this.firmwareTemplateData)
                 {
                     if (firmwareTemplate.TemplateID == firmwareTemplateInfoSelected.TemplateID)
@@ -264,7 +267,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                 {
                     if (firmwareTemplateInfo.TemplateName != templateNameWhenEditIsApplied)
                     {
-                        if (IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName))
+                        if (IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName.Contains("_") ? ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__") : firmwareTemplateInfo.TemplateName))
                         {
                             return false;
                         }
@@ -331,7 +334,8 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                 }
                 if (selectedTemplateData != null)
                 {
-                    selectedTemplateData.NoOfDevicesTemplateApplied = 0;
+                    // Devices outside this selection that already use the template stay counted.
+                    selectedTemplateData.NoOfDevicesTemplateApplied = firmwareupgradedata.Count(d => !d.SelectForUpgrade && d.TemplateName == selectedTemplateData.TemplateName);
                 }
 
 
@@ -522,12 +526,15 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                 string efmtWorkingFolder = EFMTPaths.GetEFMTWorkingFolder(@"Evritor\IxteLix\Templates");
                 Directory.CreateDirectory(efmtWorkingFolder);
                 XmlSerializer xmlSerializer = new XmlSerializer(this.firmwareTemplateData.GetType());
-                TextWriter tw = new StreamWriter(efmtWorkingFolder + @"\Templateinfo_FirmwareUpgrade.xml");
+                using TextWriter tw = new StreamWriter(efmtWorkingFolder + @"\Templateinfo_FirmwareUpgrade.xml");
                 xmlSerializer.Serialize(tw, this.firmwareTemplateData);
                 tw.Close();
             } 
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.WriteErrorLog("TemplateInfoViewModel.cs", "SaveTemplateInfoToDisk", ex);
+                MessageDialog.Show("Evritor Firmware Manangement Tool", "Template", "The templates could not be saved.",
+MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning);
             }
         }
 
