@@ -84,6 +84,34 @@ namespace Evritor.Tests
             var (devices, messages) = Scan("127.0.0.5", "127.0.0.6", scanning: scanning);
             Assert.Empty(devices);
             Assert.Contains("Evritor devices scanning completed.", messages);
+            Assert.Contains("Evritor devices scanning completed.", Scan("127.0.0.6", "127.0.0.5", scanning: scanning).messages);
+        }
+
+        [Fact]
+        public void OnlyAModbusAnswerCountsAsAModbusDevice()
+        {
+            // 127.0.0.3 closes each connection on port 502 at once, 127.0.0.4 never answers.
+            var closing = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse("127.0.0.3"), 502);
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse("127.0.0.4"), 502);
+            closing.Start();
+            silent.Start();
+            var held = new List<System.Net.Sockets.TcpClient>();
+            new Thread(() => { try { while (true) closing.AcceptTcpClient().Close(); } catch (Exception) { } }) { IsBackground = true }.Start();
+            new Thread(() => { try { while (true) held.Add(silent.AcceptTcpClient()); } catch (Exception) { } }) { IsBackground = true }.Start();
+            var scanning = new NetworkScanning();
+            int modbusDevices = 0;
+            scanning.networkScanningModbusInfoEvent += info => modbusDevices = info.NoofModbusDevicesFound;
+            try
+            {
+                Assert.Single(Scan("127.0.0.2", "127.0.0.4", scanning: scanning).devices);
+                Assert.Equal(1, modbusDevices);
+            }
+            finally
+            {
+                closing.Stop();
+                silent.Stop();
+                held.ForEach(client => client.Close());
+            }
         }
 
         [Fact]
@@ -142,7 +170,10 @@ namespace Evritor.Tests
             byte[] deviceFile = Enumerable.Range(0, 128 * 3).Select(i => (byte)i).ToArray();
             File.WriteAllBytes(Path.Combine(package, "fw.bin"), firmware);
             File.WriteAllBytes(Path.Combine(package, "dev.bin"), deviceFile);
-            new UserConfigSettings { TftpRetryWaitTime = "1" };
+            var settings = new UserConfigSettings { TftpRetryWaitTime = "abc" };
+            Assert.Equal(" Timeout must be a whole number of seconds", ((System.ComponentModel.IDataErrorInfo)settings)["TftpRetryWaitTime"]);
+            settings.TftpRetryWaitTime = "1";
+            Assert.Equal("1", new UserConfigSettings().TftpRetryWaitTime);
             var tftp = new TftpManager();
 
             Assert.True(tftp.DoTFTPUpgrade(package, "firmware", "127.0.0.2", "fw.bin"));

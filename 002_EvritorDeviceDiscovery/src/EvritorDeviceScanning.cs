@@ -120,8 +120,10 @@ namespace Evritor.DeviceDiscovery
         /// <param name="IPaddress"></param>
         public void AddPortusingIPAddress(string IPaddress)
         {
-            // Replaces the manager made in the constructor and loads the OPC server on the new
-            // instance before adding the port and device.
+            // Replaces the manager made in the constructor, unloading the OPC server loaded on the
+            // one it replaces, and loads the OPC server on the new instance before adding the port
+            // and device.
+            syderelOPCManager.UnLoadOPCServer();
             syderelOPCManager = new ZalviZa.SyderelOPCManager();
             syderelOPCManager.LoadOPCServer();
             syderelOPCManager.AddPortAndDevice("EPack_Evritor", "modbus_epack", IPaddress);

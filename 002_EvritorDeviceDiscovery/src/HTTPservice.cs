@@ -25,9 +25,9 @@ namespace Evritor.DeviceDiscovery
                 var myWebRequest = HttpWebRequest.CreateHttp(URL);
                 myWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 //To recieve the response
-                var response = (HttpWebResponse)myWebRequest.GetResponse();
+                using var response = (HttpWebResponse)myWebRequest.GetResponse();
                 //To read the response and convert into string.
-                StreamReader reader = new StreamReader(response.GetResponseStream());
+                using StreamReader reader = new StreamReader(response.GetResponseStream());
                 string basicJson = reader.ReadToEnd();
                 // Json.NET maps the reply onto DeviceStatus; members missing from the JSON stay
                 // null.
@@ -59,9 +59,9 @@ namespace Evritor.DeviceDiscovery
                 var myWebRequest = HttpWebRequest.CreateHttp(hostName);
                 myWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 //To recieve the response
-                var response = (HttpWebResponse)myWebRequest.GetResponse();
+                using var response = (HttpWebResponse)myWebRequest.GetResponse();
                 //To read the response and convert into string.
-                StreamReader reader = new StreamReader(response.GetResponseStream());
+                using StreamReader reader = new StreamReader(response.GetResponseStream());
                 string htmlString = reader.ReadToEnd();
                 //Get href attribute string
                 string pattern = "href=\"(.*)\"";

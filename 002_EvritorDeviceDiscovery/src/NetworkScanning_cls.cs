@@ -190,6 +190,11 @@ namespace Evritor.DeviceDiscovery
             {
                 LogManager.WriteMessage(e.Message);
             }
+            finally
+            {
+                // Pinging has ended, also when the last address failed or the range was empty.
+                _pingMechanismStopped = true;
+            }
         }
 
         //- To ping host by sending echo request and return if host is
@@ -247,8 +252,8 @@ namespace Evritor.DeviceDiscovery
                         _pingScaninfo.ScanStatus = string.Empty;
                         networkScanningPingInfoEvent(_pingScaninfo);
                     }
-                    // Set after the last address whatever its reply; the Modbus loop reports done
-                    // only once this is true.
+                    // Set after the last address whatever its reply (and by the ping loop once it
+                    // ends); the Modbus loop reports done only once this is true.
                     if (numberofdevicesscanned == _totalNoOfDevicesToBeScanned)
                     {
                         _pingMechanismStopped = true;
@@ -347,6 +352,8 @@ namespace Evritor.DeviceDiscovery
                 int port = 502;
                 using (TcpClient client = new TcpClient(server, port))
                 {
+                    // A host that never answers is given up after the scan's timeout.
+                    client.ReceiveTimeout = _timeout;
                     string message = "00 02 00 00 00 06 FF 08 00 00 00 01";
                     Byte[] data = new byte[] { 0x00, 0x02, 0x00, 0x00, 0x00, 0x06, 0xFF, 0x08, 0x00, 0x00, 0x00, 0x01 };
                     NetworkStream stream = client.GetStream();                 
@@ -368,7 +375,7 @@ namespace Evritor.DeviceDiscovery
                     networkScanningModbusInfoEvent(_modbusScanInfo);
 
 
-                    if ((data.SequenceEqual(buffer)) || data.Length == 12)
+                    if ((data.SequenceEqual(buffer)) || bytes == 12)
                     {
                         // Counts hosts accepted at the Modbus stage and queues them for the HTTP
                         // reads.
