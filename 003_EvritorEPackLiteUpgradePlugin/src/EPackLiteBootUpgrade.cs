@@ -128,6 +128,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                 if (!syderelOPCService.CheckAndPerformIDMinstalltion(iniFileAvailableUpgradeData.DeviceType, 
                     iniFileAvailableUpgradeData.DeviceVersion, iniFileAvailableUpgradeData.IDMname))
                 {
+                    syderelOPCService.UnLoadOPCServer();
                     return false;
                 }
                 
@@ -138,6 +139,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                 {
                     if (LoadtheDevice(firmwareUpgradeDeviceInfo, true) == false)
                     {
+                        syderelOPCService.UnLoadOPCServer();
                         return false;
                     }
                 }
@@ -227,6 +229,8 @@ namespace Evritor.EPackLiteUpgradePlugin
             catch (Exception ex)
             {
                 LogManager.WriteErrorLog(sourceFilename, "Execute_BootUpgrade", ex);
+                syderelOPCService?.AutomaticallyUnloadDevice(_firmwareUpgradeDeviceInfo);
+                syderelOPCService?.UnLoadOPCServer();
                 return false;
             }
         }

@@ -179,6 +179,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                         this.iniFileAvailableUpgradeData.DeviceVersion,
                         this.iniFileAvailableUpgradeData.IDMname))
                     {
+                        this.syderelOPCService.UnLoadOPCServer();
                         return false;
                     }
                 }
@@ -219,6 +220,8 @@ namespace Evritor.EPackLiteUpgradePlugin
                     if (deviceStatus == null)
                     {
                         LogManager.WriteMessage("Could not connect with the device to get the  status");
+                        this.syderelOPCService.AutomaticallyUnloadDevice(this._firmwareUpgradeDeviceInfo);
+                        this.syderelOPCService.UnLoadOPCServer();
                         return false;
                     }
                     // This uses the running device and boot versions from the unit against the
@@ -264,6 +267,9 @@ namespace Evritor.EPackLiteUpgradePlugin
             }
             catch (Exception ex)
             {
+                LogManager.WriteErrorLog(this.sourceFilename, "Perform_PreUpgrade", ex);
+                this.syderelOPCService.AutomaticallyUnloadDevice(this._firmwareUpgradeDeviceInfo);
+                this.syderelOPCService.UnLoadOPCServer();
                 return false;
             }
         }
@@ -408,6 +414,9 @@ namespace Evritor.EPackLiteUpgradePlugin
         {
             var progressInfo = string.Empty;
             var connectionStatus = string.Empty;
+            // Clone-file mode upgraded nothing, as in the two steps before.
+            if (this._skipFirmwareUpdateAndLoadCloneFile)
+                return true;
             try
             {
                 // This is null only when Initialize never assigned it. In that case nothing is
@@ -437,6 +446,8 @@ namespace Evritor.EPackLiteUpgradePlugin
                             if (!upgradestatus)
                             {
                                 LogManager.WriteMessage("Error. Upgrade is not successful.Please verify ");
+                                this.syderelOPCService.AutomaticallyUnloadDevice(this._firmwareUpgradeDeviceInfo);
+                                this.syderelOPCService.UnLoadOPCServer();
                                 return false;
                             }
                         }
@@ -449,8 +460,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                     }
 
                     progressInfo = "Unloading the device...";
-                    // Unloading happens only on this path. A failed version check above returns
-                    // false with the device still loaded.
+                    // A failed version check above unloads the same way before it returns false.
                     UpdateLogInfoAndProgressInfo(progressInfo, progressInfo, 97, 97);
                     this.syderelOPCService.AutomaticallyUnloadDevice(this._firmwareUpgradeDeviceInfo);
                     this.syderelOPCService.UnLoadOPCServer();

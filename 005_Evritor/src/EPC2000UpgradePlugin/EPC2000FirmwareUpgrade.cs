@@ -170,6 +170,7 @@ namespace Evritor.EPC2000UpgradePlugin
                 if (!_syderelOPCService.CheckAndPerformIDMinstalltion(_iniFileAvailableUpgradeData.DeviceType,
                     _iniFileAvailableUpgradeData.DeviceVersion, _iniFileAvailableUpgradeData.IDMname))
                 {
+                    _syderelOPCService.UnLoadOPCServer();
                     return false;
                 }                
 
@@ -506,6 +507,8 @@ namespace Evritor.EPC2000UpgradePlugin
                         if (!_handleUpgradeOptions.CheckIfTheUpgradeIsSuccessful(_firmwareUpgradeDeviceInfo.DeviceInfo.FW, _iniFileAvailableUpgradeData.DeviceVersion))
                         {
                             LogManager.WriteMessage("Error. Upgrade is not successful.Please verify ");
+                            _syderelOPCService.AutomaticallyUnloadDevice(_firmwareUpgradeDeviceInfo);
+                            _syderelOPCService.UnLoadOPCServer();
                             return false;
                         }
                     }

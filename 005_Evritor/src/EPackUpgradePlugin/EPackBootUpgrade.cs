@@ -147,6 +147,7 @@ namespace Evritor.EPackUpgradePlugin
                 if (!_syderelOPCService.CheckAndPerformIDMinstalltion(_iniFileAvailableUpgradeData.DeviceType,
                     _iniFileAvailableUpgradeData.DeviceVersion, _iniFileAvailableUpgradeData.IDMname))
                 {
+                    _syderelOPCService.UnLoadOPCServer();
                     return false;
                 }
                 logMsg = "Loading the device into OPC Server...";
@@ -159,6 +160,7 @@ namespace Evritor.EPackUpgradePlugin
                 {
                     if (!LoadtheDevice(firmwareUpgradeDeviceInfo, true))
                     {
+                        _syderelOPCService.UnLoadOPCServer();
                         return false;
                     }
                 }
