@@ -25,6 +25,13 @@ namespace Evritor.Tests
             var unpack = new UnPackAndVerifyUpgrades();
             Assert.True(unpack.VerifySignature(folder, data));
 
+            // The unpacked-file check joins its names to the folder with a backslash.
+            foreach (string name in Directory.GetFiles(folder))
+                File.Copy(name, folder + "\\" + Path.GetFileName(name), true);
+            Assert.True(unpack.VerifyUnPackedFiles(folder, data));
+            File.Delete(folder + "\\" + data.DeviceFile + "_sig");
+            Assert.False(unpack.VerifyUnPackedFiles(folder, data));
+
             File.AppendAllText(Path.Combine(folder, data.FirmwareFile), "tampered");
             Assert.False(unpack.VerifySignature(folder, data));
 

@@ -22,6 +22,7 @@ namespace Evritor.Tests
             Assert.Equal(SuggestedUpgrade.Upgrade, unpack.CheckIfItIsUpgrade("bad", "V4.13"));
             Assert.Equal(SuggestedUpgrade.None, unpack.CheckIfItIsUpgrade("none", "V4.13"));
             Assert.Equal("V2.05", unpack.GetFormattedMajorMinorVersion("V205"));
+            Assert.Equal("V4.06", unpack.GetFormattedMajorMinorVersion("0x01014364 v4.06.064"));
             Assert.Equal(5, unpack.GetMajorVersionNumber("v5.04.071"));
         }
 
@@ -42,6 +43,7 @@ namespace Evritor.Tests
 
             Assert.False(compatibility.IstheEPackDeviceDowngradeAllowedForMajorVersionFive("0x0504", "0x0502", "0x0504"));
             Assert.True(compatibility.IstheEPackDeviceDowngradeAllowedForMajorVersionFive("0x0504", "0x0502", "0x0503"));
+            Assert.False(compatibility.IstheEPackDeviceDowngradeAllowedForMajorVersionFive("V5.04.071", "V5.02", "V5.04.071"));
             Assert.Equal("EPC2000", compatibility.GetDeviceNameFromDeviceID("0xE930"));
             Assert.Equal("", compatibility.GetDeviceNameFromDeviceID("0xFFFF"));
         }

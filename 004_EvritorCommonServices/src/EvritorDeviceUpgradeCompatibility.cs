@@ -266,6 +266,10 @@ namespace Evritor.CommonServices
         /// </summary>
         public bool IstheEPackDeviceDowngradeAllowedForMajorVersionFive(string deviceversion, string inifileversion, string bootVersion)
         {
+            // A dotted version keeps only its major and minor parts: "v5.04.071" gives "v504".
+            if (deviceversion.Contains(".")) deviceversion = deviceversion.Split('.')[0] + deviceversion.Split('.')[1];
+            if (inifileversion.Contains(".")) inifileversion = inifileversion.Split('.')[0] + inifileversion.Split('.')[1];
+            if (bootVersion.Contains(".")) bootVersion = bootVersion.Split('.')[0] + bootVersion.Split('.')[1];
             // The last three characters of each string are parsed as an integer. All three strings
             // must be at least three characters long and end in digits, or Substring or int.Parse
             // throws, and nothing here catches it.

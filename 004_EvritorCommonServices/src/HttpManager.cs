@@ -56,8 +56,8 @@ namespace Evritor.CommonServices
                 _deviceStatus = null;
                 HttpWebRequest getDeviceJsonStatusRequest = (HttpWebRequest)WebRequest.Create("http://" + IPAddress + "/status?fmt=json");
                 getDeviceJsonStatusRequest.Credentials = CredentialCache.DefaultCredentials;
-                HttpWebResponse getDeviceJsonStatusResponse = (HttpWebResponse)getDeviceJsonStatusRequest.GetResponse();
-                StreamReader getDeviceJsonStatusResponseReader = new StreamReader(getDeviceJsonStatusResponse.GetResponseStream());
+                using HttpWebResponse getDeviceJsonStatusResponse = (HttpWebResponse)getDeviceJsonStatusRequest.GetResponse();
+                using StreamReader getDeviceJsonStatusResponseReader = new StreamReader(getDeviceJsonStatusResponse.GetResponseStream());
                 string httpJsonResponse = getDeviceJsonStatusResponseReader.ReadToEnd();                
                 // A body of JSON null also yields null, which callers treat the same as no answer.
                 _deviceStatus = JsonConvert.DeserializeObject<DeviceStatus>(httpJsonResponse);

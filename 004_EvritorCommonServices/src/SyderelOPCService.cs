@@ -284,7 +284,8 @@ namespace Evritor.CommonServices
                         item.LogItems += log + Environment.NewLine;
                     }));
                 }
-                return true;
+                // Without a loaded device no clone was taken.
+                return !string.IsNullOrEmpty(this._opcroot);
             }
             catch (Exception ex)
             {
@@ -352,11 +353,11 @@ namespace Evritor.CommonServices
                     int tempVar1 = int.Parse(val1);
                     int tempVar2 = int.Parse(val2);
                     int tempVar3 = int.Parse(val3);
-                    val1 = tempVar1.ToString("X");
-                    val2 = tempVar2.ToString("X");
-                    val3 = tempVar3.ToString("X");
-                    // Pads each word to four hex digits, e.g. 0x5 becomes "0005" and 0xAB becomes
-                    // "00AB", giving a MAC such as "0001-00AB-1234".
+                    val1 = tempVar1.ToString("X4");
+                    val2 = tempVar2.ToString("X4");
+                    val3 = tempVar3.ToString("X4");
+                    // Each word has four hex digits, e.g. 0x5 becomes "0005" and 0xABC becomes
+                    // "0ABC", giving a MAC such as "0001-00AB-1234".
                     if (val1.Length < 2)
                         val1 = "000" + val1;
                     if (val1.Length < 3)
@@ -460,7 +461,7 @@ namespace Evritor.CommonServices
                 // A second status query decides the passcode case: the device answered but is not
                 // in "fup" mode.
                 fupModeStatus = WaitForFUPMode(item.DeviceInfo.IP);
-                if (fupModeStatus == false)
+                if (fupModeStatus != true)
                 {
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
@@ -510,13 +511,13 @@ namespace Evritor.CommonServices
                 if (_isIdmInstalled == "false")
                 {
                     // Runs the driver installer from _extractPath, which
-                    // VerifyUpgradeOptionsParameters sets, then reloads the registry. True is
-                    // returned without querying again.
-                    PerformIDMinstallation(_extractPath, IDMname);
+                    // VerifyUpgradeOptionsParameters sets, then reloads the registry. The
+                    // installer's result is returned without querying again.
+                    bool installed = PerformIDMinstallation(_extractPath, IDMname);
                     System.Threading.Thread.Sleep(100);
                     syderelOPCManager.ReloadIDMRegistryInfo();
                     System.Threading.Thread.Sleep(1000);
-                    return true;
+                    return installed;
                 }
                 else if (_isIdmInstalled == "true")
                 {
@@ -544,6 +545,8 @@ namespace Evritor.CommonServices
                     p.StartInfo.FileName = cmdPath;
                     p.Start();
                     p.WaitForExit();
+                    // An installer that ran to a zero exit code installed the driver.
+                    retVal = p.ExitCode == 0;
                 }
             }
             catch (Exception ex)

@@ -126,7 +126,7 @@ namespace Evritor.CommonServices
                         // The setting is in seconds; e.g. 45 gives a 45000 ms sleep.
                         Thread.Sleep((Int32.Parse(ConfigurationManager.AppSettings["TftpRetryWaitTime"])) *1000);
                     }
-                    catch (ConfigurationErrorsException ex)
+                    catch (Exception ex) when (ex is ConfigurationErrorsException || ex is ArgumentNullException || ex is FormatException || ex is OverflowException)
                     {
                         LogManager.WriteMessage("Error while retrying  wait time from the settings Tab. using Default value 45000 ms ");
                         Thread.Sleep(45000);
@@ -136,6 +136,7 @@ namespace Evritor.CommonServices
             }
             catch (Exception exc)
             {
+                LogManager.WriteErrorLog("TFTPManager.cs", "DoTFTPUpgrade", exc);
                 return false;
             }
         }

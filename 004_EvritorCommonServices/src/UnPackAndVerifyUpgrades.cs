@@ -61,7 +61,7 @@ namespace Evritor.CommonServices
 
         /// <summary>
         /// Paths are built from names in the ini data, so ExtractIniFileUpgradeData must have
-        /// succeeded first. A missing folder gives false.
+        /// succeeded first. A missing folder, or any file or signature file missing, gives false.
         /// </summary>
         public bool VerifyUnPackedFiles(string filepath, IniFileAvailableUpgradeData upgradeData)
         {
@@ -85,34 +85,34 @@ namespace Evritor.CommonServices
             string IDMSignFile = filepath + "\\" + upgradeData.IDMname + signaturePostFix;
 
 
-            if (!File.Exists(indexIniFile) && !File.Exists(indexSignFile))
+            if (!File.Exists(indexIniFile) || !File.Exists(indexSignFile))
             {
                 return false;
             }
 
-            if (!File.Exists(changelogFile) && !File.Exists(changelogSignFile))
+            if (!File.Exists(changelogFile) || !File.Exists(changelogSignFile))
             {
                 return false;
             }
 
-            if (!File.Exists(bootFile) && !File.Exists(bootSignFile))
+            if (!File.Exists(bootFile) || !File.Exists(bootSignFile))
             {
                 return false;
             }
 
-            if (!File.Exists(firmwareFile) && !File.Exists(firmwareSignFile))
+            if (!File.Exists(firmwareFile) || !File.Exists(firmwareSignFile))
             {
                 return false;
             }
 
-            if (!File.Exists(deviceFile) && !File.Exists(deviceSignFile))
+            if (!File.Exists(deviceFile) || !File.Exists(deviceSignFile))
             {
                 return false;
             }
 
 
 
-            if (!File.Exists(IDMFile) && !File.Exists(IDMSignFile))
+            if (!File.Exists(IDMFile) || !File.Exists(IDMSignFile))
             {
                 return false;
             }
@@ -257,14 +257,18 @@ namespace Evritor.CommonServices
                 //ex -> 4.06 from version -> 0x01014364 v4.06.064
                 if (version.Contains("0x"))
                 {
-                    string str1 = version.Substring(3);
-                    int mm = version.LastIndexOf(str1);
-                    intVersion = version.Substring(mm + 1);
-                    string tes2 = Regex.Match(intVersion, @"[A-Z]").Value;
+                    // The version follows the hex word and its letter, and its major and minor
+                    // parts are joined: "4.06.064" gives "406".
+                    intVersion = version.Substring(version.LastIndexOf(' ') + 1);
+                    string tes2 = Regex.Match(intVersion, @"[A-Za-z]").Value;
                     if ((!String.IsNullOrEmpty(tes2)))
                     {
                         int idx = intVersion.IndexOf(tes2);
                         intVersion = intVersion.Substring(idx + 1);
+                    }
+                    if (intVersion.Contains("."))
+                    {
+                        intVersion = intVersion.Split('.')[0] + intVersion.Split('.')[1];
                     }
                 }
 

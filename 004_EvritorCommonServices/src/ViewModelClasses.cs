@@ -856,9 +856,8 @@ namespace Evritor.CommonServices
         string _tftpRetryWaitTime = "40";
         string _timeToWaitForTheDeviceToGoToFUPmode = "15";
         /// <summary>
-        /// Each AddUpdateAppSettings call overwrites an existing entry, so constructing this object
-        /// stores 40 and 15 even when the file held other values. The steps run in order inside one
-        /// try. If an earlier step throws, the later ones do not run and the object keeps its field
+        /// The two timeouts start from the values the file holds, and 40 and 15 are stored only
+        /// where it holds none. The steps run in order inside one try. If an earlier step throws, the later ones do not run and the object keeps its field
         /// defaults. CloneFileSavePath is held in memory only and is not saved.
         /// </summary>
         public UserConfigSettings()
@@ -868,6 +867,8 @@ namespace Evritor.CommonServices
             try
             {
                 this.CloneFileSavePath = System.IO.Path.GetTempPath();
+                this._tftpRetryWaitTime = ConfigurationManager.AppSettings["TftpRetryWaitTime"] ?? this._tftpRetryWaitTime;
+                this._timeToWaitForTheDeviceToGoToFUPmode = ConfigurationManager.AppSettings["TimeToWaitForTheDeviceToGoToFUPmode"] ?? this._timeToWaitForTheDeviceToGoToFUPmode;
                 this.AddUpdateAppSettings("TftpRetryWaitTime", this._tftpRetryWaitTime);
                 this.AddUpdateAppSettings("TimeToWaitForTheDeviceToGoToFUPmode", this._timeToWaitForTheDeviceToGoToFUPmode);
 
@@ -965,8 +966,10 @@ namespace Evritor.CommonServices
                 configFile.Save(ConfigurationSaveMode.Modified);
                 ConfigurationManager.RefreshSection(configFile.AppSettings.SectionInformation.Name);
             }
-            catch (ConfigurationErrorsException)
-            { }
+            catch (ConfigurationErrorsException ex)
+            {
+                Evritor.UpgradeUtility.LogManager.WriteErrorLog("ViewModelClasses.cs", "AddUpdateAppSettings", ex);
+            }
         }
         private void ReadSetting(string key)
         {
@@ -1000,8 +1003,8 @@ namespace Evritor.CommonServices
             // Both ranges are inclusive: TftpRetryWaitTime accepts 30 to 255 and
             // TimeToWaitForTheDeviceToGoToFUPmode accepts 15 to 60. For example, "29" gives the
             // minimum message, "30" passes and "256" gives the maximum message. Text that
-            // int.Parse rejects, such as "abc" or "99999999999", throws into the catch, so it
-            // reports no error.
+            // int.Parse rejects, such as "abc" or "99999999999", throws into the catch, which
+            // reports it.
             get
             {
                 try
@@ -1039,7 +1042,7 @@ namespace Evritor.CommonServices
                 }
                 catch (Exception)
                 {
-                    return string.Empty;
+                    return " Timeout must be a whole number of seconds";
                 }
             }
         }
