@@ -116,7 +116,7 @@ namespace Evritor.UpgradeUtility
                 Trace.WriteLine("\r\n MAX Virtual Memory                : " + (currentProcess.PeakVirtualMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n PrivateMemory                        : " + (currentProcess.PrivateMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n Virtual Memory Paging File            : " + (currentProcess.PagedMemorySize64 / 1024) + " KBytes of Memory.");
-                Trace.WriteLine("\r\n MAXVirtualMemoryPagingFile    : " + (currentProcess.PagedMemorySize64 / 1024) + " KBytes of Memory.");
+                Trace.WriteLine("\r\n MAXVirtualMemoryPagingFile    : " + (currentProcess.PeakPagedMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n Pageable System Memory                : " + (currentProcess.PagedSystemMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n");
                 // Flushes after the whole block so listeners that buffer output receive it
@@ -229,7 +229,7 @@ namespace Evritor.UpgradeUtility
                 Trace.WriteLine("\r\n MAX Virtual Memory                : " + (ProcessInfo.PeakVirtualMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n PrivateMemory                        : " + (ProcessInfo.PrivateMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n VirtualMemoryPagingFile            : " + (ProcessInfo.PagedMemorySize64 / 1024) + " KBytes of Memory.");
-                Trace.WriteLine("\r\n MAXVirtualMemoryPagingFile    : " + (ProcessInfo.PagedMemorySize64 / 1024) + " KBytes of Memory.");
+                Trace.WriteLine("\r\n MAXVirtualMemoryPagingFile    : " + (ProcessInfo.PeakPagedMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n PageableSystemMemory                : " + (ProcessInfo.PagedSystemMemorySize64 / 1024) + " KBytes of Memory.");
                 Trace.WriteLine("\r\n");
                 Trace.WriteLine("==========================================================================");
