@@ -75,8 +75,9 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                 }
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.WriteErrorLog("CloneFileCompatibility.cs", "AretheDevicesCloneFileCompatibile", ex);
                 return false;
             }
         }
