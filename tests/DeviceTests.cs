@@ -84,7 +84,7 @@ namespace Evritor.Tests
             var (devices, messages) = Scan("127.0.0.5", "127.0.0.6", scanning: scanning);
             Assert.Empty(devices);
             Assert.Contains("Evritor devices scanning completed.", messages);
-            Assert.Contains("Evritor devices scanning completed.", Scan("127.0.0.6", "127.0.0.5", scanning: scanning).messages);
+            Assert.Contains("Evritor devices scanning completed.", Scan("127.0.0.6", "127.0.0.5").messages);
         }
 
         [Fact]
