@@ -857,8 +857,9 @@ namespace Evritor.CommonServices
         string _timeToWaitForTheDeviceToGoToFUPmode = "15";
         /// <summary>
         /// The two timeouts start from the values the file holds, and 40 and 15 are stored only
-        /// where it holds none. The steps run in order inside one try. If an earlier step throws, the later ones do not run and the object keeps its field
-        /// defaults. CloneFileSavePath is held in memory only and is not saved.
+        /// where it holds none. The steps run in order inside one try. If an earlier step throws,
+        /// the later ones do not run and the object keeps its field defaults. CloneFileSavePath is
+        /// held in memory only and is not saved.
         /// </summary>
         public UserConfigSettings()
         {

@@ -97,7 +97,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     {
                         return;
                     }
-                    else if (!IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName.Contains("_") ? ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__") : firmwareTemplateInfo.TemplateName))
+                    else if (!IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName))
                     {
                         FirmwareTemplateInfo template = new FirmwareTemplateInfo();
                         if (firmwareTemplateInfo.TemplateName.Contains("_"))
@@ -131,6 +131,11 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         {
             try
             {
+                // Stored names have their first "_" doubled, so the typed name is compared the same way.
+                if (templateName.Contains("_"))
+                {
+                    templateName = ReplaceFirstOccurrence(templateName, "_", "__");
+                }
                 foreach (FirmwareTemplateInfo firmwareTemplateinfo in this.firmwareTemplateData)
                 {
                     if (templateName == firmwareTemplateinfo.TemplateName)
@@ -267,7 +272,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                 {
                     if (firmwareTemplateInfo.TemplateName != templateNameWhenEditIsApplied)
                     {
-                        if (IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName.Contains("_") ? ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__") : firmwareTemplateInfo.TemplateName))
+                        if (IsThetemplateNameAlreadyexists(firmwareTemplateInfo.TemplateName))
                         {
                             return false;
                         }
