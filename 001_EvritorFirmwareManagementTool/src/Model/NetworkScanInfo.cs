@@ -356,36 +356,36 @@ namespace Evritor.FirmwareManagementTool.Model
 
                         // Field 4 is compared with field 8. Zero turns scan off, so the host octet
                         // must be at least 1.
-                        string startIPAddressField3 = this.StartIPAddressField4;
-                        if (string.IsNullOrEmpty(startIPAddressField3))
+                        string startIPAddressField4 = this.StartIPAddressField4;
+                        if (string.IsNullOrEmpty(startIPAddressField4))
                         {
                             ScanEnableDisable = false;
                         }
-                        else if (System.Text.RegularExpressions.Regex.IsMatch(startIPAddressField3, "^[0-9]*$") == false)
+                        else if (System.Text.RegularExpressions.Regex.IsMatch(startIPAddressField4, "^[0-9]*$") == false)
                         {
                             ScanEnableDisable = false;
                             this.StartIPAddressField4 = string.Empty;
                         }
                         else
                         {
-                            int endIPAddressField3 = Convert.ToInt32(this.StartIPAddressField8);
-                            int iStartIPAddressField3 = Convert.ToInt32(startIPAddressField3);
-                            if (iStartIPAddressField3 > 0)
+                            int endIPAddressField4 = Convert.ToInt32(this.StartIPAddressField8);
+                            int iStartIPAddressField4 = Convert.ToInt32(startIPAddressField4);
+                            if (iStartIPAddressField4 > 0)
                             {
                                 // Values above 254 are rewritten to "254". The comparison below
                                 // still uses the value as parsed: with 300 typed and field 8 at
                                 // 254, it reports the range error.
-                                if (iStartIPAddressField3 > 254)
+                                if (iStartIPAddressField4 > 254)
                                 {
                                     this.StartIPAddressField4 = "254";
                                 }
 
-                                if (iStartIPAddressField3 > endIPAddressField3)
+                                if (iStartIPAddressField4 > endIPAddressField4)
                                 {
                                     this.ScanEnableDisable = false;
                                     return "Start range should be less than end range";
                                 }
-                                else if (iStartIPAddressField3 < endIPAddressField3)
+                                else if (iStartIPAddressField4 < endIPAddressField4)
                                 {
                                     EnableDisableScanButton();
                                     return String.Empty;
@@ -402,12 +402,12 @@ namespace Evritor.FirmwareManagementTool.Model
                     {
                         // Field 7 must be at least field 3. If field 3 cannot be parsed, it counts
                         // as 0, so any end value passes.
-                        string endIPAddressField1 = this.StartIPAddressField7;
-                        if (string.IsNullOrEmpty(endIPAddressField1))
+                        string endIPAddressField3 = this.StartIPAddressField7;
+                        if (string.IsNullOrEmpty(endIPAddressField3))
                         {
                             ScanEnableDisable = false;
                         }
-                        else if (System.Text.RegularExpressions.Regex.IsMatch(endIPAddressField1, "^[0-9]*$") == false)
+                        else if (System.Text.RegularExpressions.Regex.IsMatch(endIPAddressField3, "^[0-9]*$") == false)
                         {
                             this.StartIPAddressField7 = string.Empty;
                             ScanEnableDisable = false;
@@ -415,8 +415,8 @@ namespace Evritor.FirmwareManagementTool.Model
                         }
                         else
                         {
-                            int iEndIPAddressField1 = Convert.ToInt32(endIPAddressField1);
-                            if (iEndIPAddressField1 < 0)
+                            int iEndIPAddressField3 = Convert.ToInt32(endIPAddressField3);
+                            if (iEndIPAddressField3 < 0)
                             {
                                 ScanEnableDisable = false;
                             }
@@ -432,7 +432,7 @@ namespace Evritor.FirmwareManagementTool.Model
 
                             }
                             // Equal start and end octets are accepted.
-                            if (iEndIPAddressField1 < stIPAddressField)
+                            if (iEndIPAddressField3 < stIPAddressField)
                             {
                                 this.ScanEnableDisable = false;
                                 return "End range  should be greater than start range ";
@@ -662,9 +662,9 @@ namespace Evritor.FirmwareManagementTool.Model
         /// </summary>
         public bool EnableControlsForScan
         {
-            get => enabaleControlsforScan; set
+            get => _enableControlsForScan; set
             {
-                enabaleControlsforScan = value;
+                _enableControlsForScan = value;
                 Notify("EnableControlsForScan");
             }
         }
@@ -680,7 +680,7 @@ namespace Evritor.FirmwareManagementTool.Model
             }
         }
         private string _scanStatusLogInfo = "Scan not started.";
-        private bool enabaleControlsforScan = true;
+        private bool _enableControlsForScan = true;
 
         public string ScanStatusLogInfo
         {
