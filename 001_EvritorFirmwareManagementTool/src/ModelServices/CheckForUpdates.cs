@@ -114,12 +114,12 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     for (int nSoftware = 0; nSoftware < numFirm; nSoftware++)
                     {
                         string firmwareSection = "Firmware" + (nSoftware + 1).ToString();
-                        string firmwareSection2 = iniFile.IniReadValue(deviceSection, firmwareSection);
+                        string firmwareSectionName = iniFile.IniReadValue(deviceSection, firmwareSection);
                         FirmwareOnlineUpdateInfo data = new FirmwareOnlineUpdateInfo();
-                        data.Name = iniFile.IniReadValue(firmwareSection2, "Name");
-                        data.FirmwareVersion = iniFile.IniReadValue(firmwareSection2, "Version");
-                        data.Date = iniFile.IniReadValue(firmwareSection2, "Date");
-                        data.DownloadURL = iniFile.IniReadValue(firmwareSection2, "DownloadURL");
+                        data.Name = iniFile.IniReadValue(firmwareSectionName, "Name");
+                        data.FirmwareVersion = iniFile.IniReadValue(firmwareSectionName, "Version");
+                        data.Date = iniFile.IniReadValue(firmwareSectionName, "Date");
+                        data.DownloadURL = iniFile.IniReadValue(firmwareSectionName, "DownloadURL");
                         data.DeviceType = deviceType_UpperCase;
                         string fullFirmwareFile = Directory_path + "\\" + data.Name + ".upf";
                         if (IsInsideFolder(Directory_path, fullFirmwareFile) && File.Exists(fullFirmwareFile))
@@ -153,7 +153,6 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         public string DownloadFirmwareFile(string URL, string fileName)
         {
             var firmwarefilepath = string.Empty;
-            string address = URL;
             try
             {
                 Directory.CreateDirectory(Directory_path);
@@ -164,7 +163,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                 }
                 using (var client = new System.Net.WebClient())
                 { 
-                    client.DownloadFile(address, filepath);
+                    client.DownloadFile(URL, filepath);
                 }
                 firmwarefilepath = filepath;
             }
