@@ -52,7 +52,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     {
                         foreach (FirmwareUpgradeData deviceData2 in firmwareupgradedata)
                         {
-                            if ((object)deviceData != (object)deviceData2)
+                            if (deviceData != deviceData2)
                             {
                                 if (deviceData.ConfigOptions == ConfigOptions.UploadNewConfig)
                                 {
@@ -106,10 +106,8 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 
         private string GetNetworkAddress(string ip_Address, string subnet_Mask)
         {
-           string ipText = ip_Address;
-           string maskText = subnet_Mask;
-           string[] ipParts = ipText.Split(new Char[] { '.' });
-           string[] maskParts = maskText.Split(new Char[] { '.' });
+           string[] ipParts = ip_Address.Split(new Char[] { '.' });
+           string[] maskParts = subnet_Mask.Split(new Char[] { '.' });
            int c1 = (int.Parse(ipParts[0]) & int.Parse(maskParts[0]));
            int c2 = (int.Parse(ipParts[1]) & int.Parse(maskParts[1]));
            int c3 = (int.Parse(ipParts[2]) & int.Parse(maskParts[2]));
@@ -137,15 +135,13 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         private CommsParameter GetCloneFileCommsParamter(string cloneFile)
         {
             CommsParameter commsparam = new CommsParameter();
-            String sourcefile = cloneFile;
-            string text = File.ReadAllText(sourcefile);
             string tcpAddrStr = "Comms.IP_address";
             string tcpMaskStr = "Comms.Subnet_Mask";
             string ipModeStr = "Comms.IPMode";
             String TcpAddress = "";
             String TcpMask = "";
             String IpMode = "";
-            string[] linearray = File.ReadAllLines(sourcefile);
+            string[] linearray = File.ReadAllLines(cloneFile);
             foreach (string line in linearray)
             {
                 if (line.Contains(tcpAddrStr))
@@ -189,9 +185,9 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             System.Windows.Application.Current.Dispatcher.Invoke(
             new System.Action(() =>
             {
-                object response = JaldeMex.BrandIdentity.Windows.MessageDialog.Show("Evritor Firmware Manangement Tool", "Clone file - Network compatibility", message,
+                MessageDialogResult response = JaldeMex.BrandIdentity.Windows.MessageDialog.Show("Evritor Firmware Manangement Tool", "Clone file - Network compatibility", message,
                 MessageDialogButtonGroup.YesNo, MessageDialogResult.Yes, MessageDialogImage.Information, null);
-                if ((MessageDialogResult)response == MessageDialogResult.No)
+                if (response == MessageDialogResult.No)
                 {
                    result = false;
                 }
