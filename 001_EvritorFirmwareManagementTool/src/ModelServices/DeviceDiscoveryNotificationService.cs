@@ -90,14 +90,14 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 			try
 			{
                 // Two values are derived from typeid. deviceTypeFormatted is the display type and
-                // keeps the phase variant; str is the plugin family. The if blocks are
+                // keeps the phase variant; pluginFamily is the plugin family. The if blocks are
                 // independent, so when typeid contains several codes, the last matching block
                 // wins.
                 string deviceTypeFormatted = "";
  		        string versionToStore = swver;
                 string deviceDescription = description;
                 bool isTheDeviceaddedbyNetworkScanning = false;
-                string str = string.Empty;
+                string pluginFamily = string.Empty;
 
                 // Matching uses Contains, not equality, so a typeid that merely embeds one of
                 // these codes is still classified.
@@ -184,18 +184,18 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                 }
 
                 // These blocks must mirror the display-type blocks above. A family recognised
-                // there but not here leaves str empty, and the device is then ignored.
+                // there but not here leaves pluginFamily empty, and the device is then ignored.
                 if (typeid.Contains("E1A0") || typeid.Contains("E1B0") || typeid.Contains("E1C0"))
                 {
-                    str = "EPack";
+                    pluginFamily = "EPack";
                 }
                 if (typeid.Contains("E1A1") || typeid.Contains("E1B1") || typeid.Contains("E1C1"))
                 {
-                    str = "EPackLite";
+                    pluginFamily = "EPackLite";
                 }
                 if (typeid.Contains("E930"))
                 {
-                    str = "EPC2000";
+                    pluginFamily = "EPC2000";
                 }
                 if (typeid.Contains("E800"))
                 {
@@ -206,7 +206,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         int swversion = int.Parse(swver, System.Globalization.NumberStyles.HexNumber);
                         if ((swversion & 0xFFF) >= 0x500)
                         {
-                            str = "Mini8";
+                            pluginFamily = "Mini8";
                         }
                     }
                     catch (FormatException)
@@ -223,7 +223,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                         int swversion = int.Parse(swver, System.Globalization.NumberStyles.HexNumber);
                         if ((swversion & 0xFFF) >= (0x400))
                         {
-                            str = "3500";
+                            pluginFamily = "3500";
                         }
                     }
                     catch (FormatException)
@@ -250,15 +250,15 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 
                 
            
-				// An empty str means the device family was not recognised, so the device is never
+				// An empty pluginFamily means the device family was not recognised, so the device is never
 				// added, updated or removed in the collection.
-				if (str != string.Empty)
+				if (pluginFamily != string.Empty)
 				{
 					if (status == "add")
 					{
 						FirmwareUpgradeData firmwareUpgradeData = new FirmwareUpgradeData();
                         firmwareUpgradeData.DeviceTypeID = typeid;                        
-						firmwareUpgradeData.DeviceTypeForUpgradePlugin = str;
+						firmwareUpgradeData.DeviceTypeForUpgradePlugin = pluginFamily;
                         // The row starts with its family's clone option. Both this value and
                         // the scan flag are set before UpdateCloneConfigOptionsCombobox is called.
                         firmwareUpgradeData.ConfigOptions = firmwareUpgradeData.DefaultConfigOptions();
@@ -295,7 +295,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 					{
 						FirmwareUpgradeData firmwareUpgradeData = new FirmwareUpgradeData();
                         firmwareUpgradeData.DeviceTypeID = typeid;
-						firmwareUpgradeData.DeviceTypeForUpgradePlugin = str;
+						firmwareUpgradeData.DeviceTypeForUpgradePlugin = pluginFamily;
 
                         firmwareUpgradeData.ConfigOptions = firmwareUpgradeData.DefaultConfigOptions();
                         firmwareUpgradeData.IsTheDeviceAddedbyNetworkScanning = isTheDeviceaddedbyNetworkScanning;
@@ -324,7 +324,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
 					{
                         FirmwareUpgradeData firmwareUpgradeData = new FirmwareUpgradeData();
                         firmwareUpgradeData.DeviceTypeID = typeid;
-                        firmwareUpgradeData.DeviceTypeForUpgradePlugin = str;
+                        firmwareUpgradeData.DeviceTypeForUpgradePlugin = pluginFamily;
 
                         firmwareUpgradeData.ConfigOptions = firmwareUpgradeData.DefaultConfigOptions();
                         firmwareUpgradeData.IsTheDeviceAddedbyNetworkScanning = isTheDeviceaddedbyNetworkScanning;
@@ -610,8 +610,6 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             try
             {
                 using var iToolsKey = Registry.LocalMachine.OpenSubKey("Software\\Evritor\\Install History\\iTools", false);
-                string[] keyNames = iToolsKey.GetValueNames();
-
                 string regKeyValue = iToolsKey.GetValue(null).ToString();
 
                 // The minor part is compared as a number: "9.87" and "10.0" pass, but "9.9" has
@@ -643,7 +641,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         }
 
         //test helper to add more devices
-        public void Unitest_AddMoreDevice()
+        public void UnitTest_AddMoreDevice()
         {
             // Raises twelve synthetic add events with fixed data. Type id, plugin family and
             // FWNumeric stay at their defaults, and a subscriber must be attached.

@@ -64,7 +64,6 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             try
             {
                 using RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Evritor\Install History\iTools", false);
-                key.GetValueNames();
                string version = key.GetValue(null).ToString();
                 string[] strings = version.Split('.');
 
