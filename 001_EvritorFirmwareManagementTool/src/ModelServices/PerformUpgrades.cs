@@ -810,7 +810,6 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         {
             try
             {
-                _bootUpgradeIniInformation = new IniFileAvailableUpgradeData();
                 _unPackAndVerifyBootUpgrades = new UnPackAndVerifyUpgrades();
 
                 _bootUpgradeIniInformation = _unPackAndVerifyBootUpgrades.ExtractIniFileUpgradeData(upfFileExtractPath);
@@ -852,7 +851,6 @@ namespace Evritor.FirmwareManagementTool.ModelServices
         {
             try
             {
-                _firmwareUpgradeIniInformation = new IniFileAvailableUpgradeData();
                 _unPackAndVerifyFirmwareUpgrades = new UnPackAndVerifyUpgrades();
                 _firmwareUpgradeIniInformation = _unPackAndVerifyFirmwareUpgrades.ExtractIniFileUpgradeData(upfFileExtractPath);
                 if (_firmwareUpgradeIniInformation == null)
