@@ -96,9 +96,9 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     Directory.CreateDirectory(EFMTReportFolderPath);
                 }
                 string DatafilePath = EFMTPaths.GetEFMTWorkingFolder("Evritor\\IxteLix\\Report\\DeviceUpgradeStatus.xml");
-                System.IO.TextWriter StringWriterFilePath = new StreamWriter(DatafilePath);
-                serializer.Serialize(StringWriterFilePath, deviceInfo);
-                StringWriterFilePath.Close();
+                System.IO.TextWriter reportWriter = new StreamWriter(DatafilePath);
+                serializer.Serialize(reportWriter, deviceInfo);
+                reportWriter.Close();
                 return DatafilePath;
             }
             catch (Exception)
@@ -142,8 +142,7 @@ namespace Evritor.FirmwareManagementTool.ModelServices
             {
                 return Source;
             }
-            string result = Source.Remove(Place, Find.Length).Insert(Place, Replace);
-            return result;
+            return Source.Remove(Place, Find.Length).Insert(Place, Replace);
         }
 
     }
