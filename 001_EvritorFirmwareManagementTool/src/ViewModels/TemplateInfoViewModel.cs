@@ -32,15 +32,15 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// <summary>
         /// TemplateInfoViewModel
         /// </summary>
-        /// <param name="firmwareTemplateInfo1"></param>
-        /// <param name="firmwareTemplateData1"></param>
-        public TemplateInfoViewModel(FirmwareTemplateInfo firmwareTemplateInfo1, ObservableCollection<FirmwareTemplateInfo> firmwareTemplateData1)
+        /// <param name="firmwareTemplateInfo"></param>
+        /// <param name="firmwareTemplateData"></param>
+        public TemplateInfoViewModel(FirmwareTemplateInfo firmwareTemplateInfo, ObservableCollection<FirmwareTemplateInfo> firmwareTemplateData)
         {
             try
             {
-                this.firmwareTemplateData = firmwareTemplateData1;
-                this.firmwareTemplateInfo = firmwareTemplateInfo1;
-                firmwareTemplateInfo.ConfigOptions = 0;
+                this.firmwareTemplateData = firmwareTemplateData;
+                this.firmwareTemplateInfo = firmwareTemplateInfo;
+                firmwareTemplateInfo.ConfigOptions = ConfigOptions.RestoreConfig;
                 firmwareTemplateInfo.EnableCloneFileBrowseButton = false;
                 firmwareTemplateInfo.EnableTemplateCreationAddButton = false;
                 firmwareTemplateInfo.EnableTemplateCreationEditButton = false;
@@ -102,8 +102,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                         FirmwareTemplateInfo template = new FirmwareTemplateInfo();
                         if (firmwareTemplateInfo.TemplateName.Contains("_"))
                         {
-                            string changedTemplateName = ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__");
-                            firmwareTemplateInfo.TemplateName = changedTemplateName;
+                            firmwareTemplateInfo.TemplateName = ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__");
                         }
                         template.TemplateID = ++templateID;
                         template.TemplateName = firmwareTemplateInfo.TemplateName;
@@ -115,7 +114,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                         firmwareTemplateInfo.TemplateID = template.TemplateID;
                         firmwareTemplateInfo.TemplateName = string.Empty;
                         firmwareTemplateInfo.PassCode = string.Empty;
-                        firmwareTemplateInfo.ConfigOptions = 0;
+                        firmwareTemplateInfo.ConfigOptions = ConfigOptions.RestoreConfig;
                         firmwareTemplateInfo.CloneFilePath = string.Empty;
                         firmwareTemplateInfo.IsEdited = false;
                         SaveTemplateInfoToDisk();
@@ -162,11 +161,10 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
             {
                 if (firmwareTemplateInfoSelected.TemplateName.Contains("__"))
                 {
-                    string changedTemplateName = ReplaceFirstOccurrence(firmwareTemplateInfoSelected.TemplateName, "__", "_");
-                    firmwareTemplateInfoSelected.TemplateName = changedTemplateName;
+                    firmwareTemplateInfoSelected.TemplateName = ReplaceFirstOccurrence(firmwareTemplateInfoSelected.TemplateName, "__", "_");
                 }
                 firmwareTemplateInfo.TemplateName = firmwareTemplateInfoSelected.TemplateName;
-                templateNameWhenEditIsApplied = firmwareTemplateInfo.TemplateName; ;
+                templateNameWhenEditIsApplied = firmwareTemplateInfo.TemplateName;
                 firmwareTemplateInfo.PassCode = firmwareTemplateInfoSelected.PassCode;
                 firmwareTemplateInfo.ConfigOptions = firmwareTemplateInfoSelected.ConfigOptions;
                 firmwareTemplateInfo.CloneFilePath = firmwareTemplateInfoSelected.CloneFilePath;
@@ -200,7 +198,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                 firmwareTemplateInfo.EnableTemplateCreationRemoveButton = false;
                 firmwareTemplateInfo.TemplateName = string.Empty;
                 firmwareTemplateInfo.PassCode = string.Empty;
-                firmwareTemplateInfo.ConfigOptions = 0;
+                firmwareTemplateInfo.ConfigOptions = ConfigOptions.RestoreConfig;
                 firmwareTemplateInfo.CloneFilePath = string.Empty;
                 firmwareTemplateInfo.IsEdited = false;
                 SaveTemplateInfoToDisk();
@@ -228,7 +226,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                                 firmwareUpgradeData.PassCode = string.Empty;
                                 firmwareUpgradeData.TemplateName = "NA";
                                 firmwareUpgradeData.CloneFile = string.Empty;
-                                firmwareUpgradeData.ConfigOptions = 0;
+                                firmwareUpgradeData.ConfigOptions = ConfigOptions.RestoreConfig;
                                 firmwareUpgradeData.EnableGridRowDetailsCloneFileBrowseButton = false;
                             }
                             else
@@ -283,8 +281,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                         {
                             if (firmwareTemplateInfo.TemplateName.Contains("_"))
                             {
-                                string changedTemplateName = ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__");
-                                firmwareTemplateInfo.TemplateName = changedTemplateName;
+                                firmwareTemplateInfo.TemplateName = ReplaceFirstOccurrence(firmwareTemplateInfo.TemplateName, "_", "__");
                             }
                             firmwareTemplate.TemplateName = firmwareTemplateInfo.TemplateName;
                             firmwareTemplate.PassCode = firmwareTemplateInfo.PassCode;
@@ -297,7 +294,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
 
                     firmwareTemplateInfo.TemplateName = string.Empty;
                     firmwareTemplateInfo.PassCode = string.Empty;
-                    firmwareTemplateInfo.ConfigOptions = 0;
+                    firmwareTemplateInfo.ConfigOptions = ConfigOptions.RestoreConfig;
                     firmwareTemplateInfo.CloneFilePath = string.Empty;
                     firmwareTemplateInfo.IsEdited = false;
                     firmwareTemplateInfo.EnableTemplateCreationSaveButton = false;
@@ -354,17 +351,17 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                         firmwareUpgradeData.DataGridRowDetailsExpand = false;
                     }
 
-                    string currentlyURLTemplateAppliedBeforeSelection = string.Empty;
+                    string templateAppliedBeforeSelection = string.Empty;
                     foreach (FirmwareUpgradeData firmwareUpgradeData in firmwareupgradedata)
                     {
                         if (firmwareUpgradeData.SelectForUpgrade)
                         {
-                            currentlyURLTemplateAppliedBeforeSelection = firmwareUpgradeData.TemplateName;
-                            if (!string.IsNullOrEmpty(currentlyURLTemplateAppliedBeforeSelection) && currentlyURLTemplateAppliedBeforeSelection != selectedComboboxTemplateItem)
+                            templateAppliedBeforeSelection = firmwareUpgradeData.TemplateName;
+                            if (!string.IsNullOrEmpty(templateAppliedBeforeSelection) && templateAppliedBeforeSelection != selectedComboboxTemplateItem)
                             {
                                 foreach (FirmwareTemplateInfo firmwareTemplate in this.firmwareTemplateData)
                                 {
-                                    if (firmwareTemplate.TemplateName == currentlyURLTemplateAppliedBeforeSelection)
+                                    if (firmwareTemplate.TemplateName == templateAppliedBeforeSelection)
                                     {
                                         firmwareTemplate.NoOfDevicesTemplateApplied = firmwareTemplate.NoOfDevicesTemplateApplied - 1;
                                     }
@@ -501,8 +498,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
         public string ReplaceFirstOccurrence(string Source, string Find, string Replace)
         {
             int Place = Source.IndexOf(Find);
-            string result = Source.Remove(Place, Find.Length).Insert(Place, Replace);
-            return result;
+            return Source.Remove(Place, Find.Length).Insert(Place, Replace);
         }
         private bool DoestheUserWantToRemoveTemplateItems()
         {
