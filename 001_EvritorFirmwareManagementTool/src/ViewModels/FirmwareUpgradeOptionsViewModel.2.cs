@@ -251,7 +251,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         String _cloneFile = string.Empty;
         string _cloneFilePath = string.Empty;
         private FirmwareTemplateInfo firmwareTemplateInfo = null;
-        private TemplateInfoViewModel templateCreatetionsViewModel = null;
+        private TemplateInfoViewModel templateInfoViewModel = null;
         private NetworkScanInfo _networkScanInfo = null;
         private NetworkScanningViewModel networkScanningViewModel = null;
         string _selectedComboboxTemplateItem = string.Empty;
@@ -495,27 +495,27 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
         internal void EnableDisableTemplateButtons()
         {
-            templateCreatetionsViewModel.OnTemplateBoxChangedEnableDisableTemplateButtons();
+            templateInfoViewModel.OnTemplateBoxChangedEnableDisableTemplateButtons();
         }
 
         internal void EnableDisableAddButton(string password)
         {
-            templateCreatetionsViewModel.EnableDisableAddButton(password);
+            templateInfoViewModel.EnableDisableAddButton(password);
         }
 
         internal void DisableEditSaveRemoveTemplateButtons()
         {
-            templateCreatetionsViewModel.DisableEditSaveRemoveTemplateButtons();
+            templateInfoViewModel.DisableEditSaveRemoveTemplateButtons();
         }
 
         internal void TemplateDataGridSelectionChanged(FirmwareTemplateInfo firmwareTemplateInfoSelected)
         {
-            templateCreatetionsViewModel.TemplateDataGridSelectionChanged(firmwareTemplateInfoSelected);
+            templateInfoViewModel.TemplateDataGridSelectionChanged(firmwareTemplateInfoSelected);
         }
 
         internal void EnableDisableCloneFileBrowseButton(string selectedValue)
         {
-            templateCreatetionsViewModel.EnableDisableCloneFileBrowseButton(selectedValue);
+            templateInfoViewModel.EnableDisableCloneFileBrowseButton(selectedValue);
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// </summary>
         internal void SaveTemplateInfo()
         {
-            if (templateCreatetionsViewModel.SaveTemplateInfo())
+            if (templateInfoViewModel.SaveTemplateInfo())
             {
                 isUserSelectedToEditTemplate = false;
                 foreach (FirmwareUpgradeData firmwareUpgradeData in Firmwareupgradedata)
@@ -536,7 +536,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                         if (!DoestheUserWantToEditTemplateItems())
                             return;
                         isUserSelectedToEditTemplate = true;
-                        templateCreatetionsViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem,Firmwareupgradedata);
+                        templateInfoViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem,Firmwareupgradedata);
                     }
                 }
             }
@@ -567,22 +567,22 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
         internal void AddTemplateInfo()
         {
-            templateCreatetionsViewModel.AddTemplateInfo();
+            templateInfoViewModel.AddTemplateInfo();
         }
 
         internal void TemplateInfoRemove(FirmwareTemplateInfo firmwareTemplateInfoSelected)
         {
-            templateCreatetionsViewModel.RemoveTemplateInfo(firmwareTemplateInfoSelected,Firmwareupgradedata);
+            templateInfoViewModel.RemoveTemplateInfo(firmwareTemplateInfoSelected,Firmwareupgradedata);
         }
 
         internal void TemplateInfoEdit(FirmwareTemplateInfo firmwareTemplateInfoSelected)
         {
-            templateCreatetionsViewModel.EditTemplateInfo(firmwareTemplateInfoSelected);
+            templateInfoViewModel.EditTemplateInfo(firmwareTemplateInfoSelected);
         }
 
         internal void EnableTemplateAddButtom(bool enableAddButton)
         {
-            templateCreatetionsViewModel.EnableTemplateAddButtom(enableAddButton);
+            templateInfoViewModel.EnableTemplateAddButtom(enableAddButton);
         }
 
         /// <summary>
@@ -649,7 +649,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 firewallHelper = new FirewallHelper();
                 firmwareTemplateInfo = new FirmwareTemplateInfo();
                 FirmwareTemplateData = new ObservableCollection<FirmwareTemplateInfo>();
-                templateCreatetionsViewModel = new TemplateInfoViewModel(firmwareTemplateInfo, FirmwareTemplateData);
+                templateInfoViewModel = new TemplateInfoViewModel(firmwareTemplateInfo, FirmwareTemplateData);
                 _networkScanInfo = new NetworkScanInfo();
                 networkScanningViewModel = new NetworkScanningViewModel(_networkScanInfo,zeroConfDeviceInfoService,this);
                 CheckForUpdatesComboboxItemsData = new ObservableCollection<string>();
@@ -1322,7 +1322,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
             BrowseCloneFileCommand = new DelegateCommand<string>((parameter) =>
             {
-                templateCreatetionsViewModel.BrowseCloneFile();
+                templateInfoViewModel.BrowseCloneFile();
             },
             null
             );
@@ -1332,7 +1332,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 // An empty selection applies no template.
                 if (SelectedComboboxTemplateItem != string.Empty)
                 {
-                    templateCreatetionsViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem, Firmwareupgradedata);
+                    templateInfoViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem, Firmwareupgradedata);
                 }
             },
             null
@@ -1340,7 +1340,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
             TemplateInfoAddCommand = new DelegateCommand<string>((parameter) =>
             {
-                templateCreatetionsViewModel.AddCommand();
+                templateInfoViewModel.AddCommand();
             },
             null
             );

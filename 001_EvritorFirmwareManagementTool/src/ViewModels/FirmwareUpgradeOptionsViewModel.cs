@@ -93,7 +93,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         private BootUpgradeSpecialUpfFileView bootUpgradeSpecialUpfFileView;
 
         private CancellationTokenSource _cancellationTokenSource;
-        private TemplateInfoViewModel templateCreatetionsViewModel;
+        private TemplateInfoViewModel templateInfoViewModel;
         private NetworkScanningViewModel networkScanningViewModel;
         private FirmwareTemplateInfo firmwareTemplateInfo;
         private bool? _isSelectUnSelectAllChecked;
@@ -533,27 +533,27 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         }
         internal void EnableDisableTemplateButtons()
         {
-            templateCreatetionsViewModel.OnTemplateBoxChangedEnableDisableTemplateButtons();
+            templateInfoViewModel.OnTemplateBoxChangedEnableDisableTemplateButtons();
         }
 
         internal void EnableDisableAddButton(string password)
         {
-            templateCreatetionsViewModel.EnableDisableAddButton(password);
+            templateInfoViewModel.EnableDisableAddButton(password);
         }
 
         internal void DisableEditSaveRemoveTemplateButtons()
         {
-            templateCreatetionsViewModel.DisableEditSaveRemoveTemplateButtons();
+            templateInfoViewModel.DisableEditSaveRemoveTemplateButtons();
         }
 
         internal void TemplateDataGridSelectionChanged(FirmwareTemplateInfo firmwareTemplateInfoSelected)
         {
-            templateCreatetionsViewModel.TemplateDataGridSelectionChanged(firmwareTemplateInfoSelected);
+            templateInfoViewModel.TemplateDataGridSelectionChanged(firmwareTemplateInfoSelected);
         }
 
         internal void EnableDisableCloneFileBrowseButton(string selectedValue)
         {
-            templateCreatetionsViewModel.EnableDisableCloneFileBrowseButton(selectedValue);
+            templateInfoViewModel.EnableDisableCloneFileBrowseButton(selectedValue);
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// </summary>
         internal void SaveTemplateInfo()
         {
-            if (templateCreatetionsViewModel.SaveTemplateInfo() == true)
+            if (templateInfoViewModel.SaveTemplateInfo() == true)
             {
                 // The flag is reset on each save, so the confirmation is asked at most once per
                 // save. After a yes, the template is applied again for every device that uses it.
@@ -579,7 +579,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                             return;
                         }
                         isUserSelectedToEditTemplate = true;
-                        templateCreatetionsViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem, Firmwareupgradedata);
+                        templateInfoViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem, Firmwareupgradedata);
                     }
                 }
             }
@@ -616,7 +616,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// </summary>
         internal void AddTemplateInfo()
         {
-            templateCreatetionsViewModel.AddTemplateInfo();
+            templateInfoViewModel.AddTemplateInfo();
         }
 
         /// <summary>
@@ -625,7 +625,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// <param name="firmwareTemplateInfoSelected"></param>
         internal void TemplateInfoRemove(FirmwareTemplateInfo firmwareTemplateInfoSelected)
         {
-            templateCreatetionsViewModel.RemoveTemplateInfo(firmwareTemplateInfoSelected, Firmwareupgradedata);
+            templateInfoViewModel.RemoveTemplateInfo(firmwareTemplateInfoSelected, Firmwareupgradedata);
            
         }
 
@@ -635,12 +635,12 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// <param name="firmwareTemplateInfoSelected"></param>
         internal void TemplateInfoEdit(FirmwareTemplateInfo firmwareTemplateInfoSelected)
         {
-            templateCreatetionsViewModel.EditTemplateInfo(firmwareTemplateInfoSelected);
+            templateInfoViewModel.EditTemplateInfo(firmwareTemplateInfoSelected);
         }
 
         internal void EnableTemplateAddButtom(bool enableAddButton)
         {
-            templateCreatetionsViewModel.EnableTemplateAddButtom(enableAddButton);
+            templateInfoViewModel.EnableTemplateAddButtom(enableAddButton);
         }
 
         internal string[] GetTemplateNames()
@@ -706,7 +706,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 FirmwareTemplateData = new ObservableCollection<FirmwareTemplateInfo>();
                 // The template and network scanning view models receive these same instances, not
                 // copies.
-                templateCreatetionsViewModel = new TemplateInfoViewModel(firmwareTemplateInfo, FirmwareTemplateData);
+                templateInfoViewModel = new TemplateInfoViewModel(firmwareTemplateInfo, FirmwareTemplateData);
                 _networkScanInfo = new NetworkScanInfo();
                 networkScanningViewModel = new NetworkScanningViewModel(_networkScanInfo, zeroConfDeviceInfoService, this);
                 CheckForUpdatesComboboxItemsData = new ObservableCollection<string>();
@@ -787,10 +787,10 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     // found, so a longer list means more re-evaluations per event.
                                     if (File.Exists(UPFFilePath) && newitem.DeviceInfo.Type != "")
                                     {
-                                        bool isSuccessful = false;
-                                        bool isThisAValidUpfFile = false;
+                                        bool willRequireFirmwareUpgrade = false;
+                                        bool willRequireBootUpgrade = false;
 
-                                        zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref isSuccessful, ref isThisAValidUpfFile);
+                                        zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref willRequireFirmwareUpgrade, ref willRequireBootUpgrade);
                                     }
                                 }
                             }
@@ -810,10 +810,10 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                             // discarded.
                             if (File.Exists(UPFFilePath) && newitem.DeviceInfo.Type != "")
                             {
-                                bool isSuccessful = false;
-                                bool isThisAValidUpfFile = false;
+                                bool willRequireFirmwareUpgrade = false;
+                                bool willRequireBootUpgrade = false;
 
-                                zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(newitem, _upfExtractPath, ref isSuccessful, ref isThisAValidUpfFile);
+                                zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(newitem, _upfExtractPath, ref willRequireFirmwareUpgrade, ref willRequireBootUpgrade);
                             }
                         }
                     }
@@ -860,10 +860,10 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     // when a plc match is found again need to update the suggested info
                                     if (File.Exists(UPFFilePath) && newitem.DeviceInfo.Type != "")
                                     {
-                                        bool isSuccessful = false;
-                                        bool isThisAValidUpfFile = false;
+                                        bool willRequireFirmwareUpgrade = false;
+                                        bool willRequireBootUpgrade = false;
 
-                                        zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref isSuccessful, ref isThisAValidUpfFile);
+                                        zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref willRequireFirmwareUpgrade, ref willRequireBootUpgrade);
                                     }
                                 }
 
@@ -876,10 +876,10 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                     // in progress.
                                     if (File.Exists(UPFFilePath) && newitem.DeviceInfo.Type != "")
                                     {
-                                        bool isSuccessful = false;
-                                        bool isThisAValidUpfFile = false;
+                                        bool willRequireFirmwareUpgrade = false;
+                                        bool willRequireBootUpgrade = false;
 
-                                        zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref isSuccessful, ref isThisAValidUpfFile);
+                                        zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref willRequireFirmwareUpgrade, ref willRequireBootUpgrade);
                                     }
                                 }
                             }
@@ -965,10 +965,10 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 // service's result flags are discarded.
                 if (File.Exists(UPFFilePath) && item.DeviceInfo.Type != "")
                 {
-                    bool isSuccessful = false;
-                    bool isThisAValidUpfFile = false;
+                    bool willRequireFirmwareUpgrade = false;
+                    bool willRequireBootUpgrade = false;
 
-                    zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref isSuccessful, ref isThisAValidUpfFile);
+                    zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataWithSuggestedUpgradeInfo(item, _upfExtractPath, ref willRequireFirmwareUpgrade, ref willRequireBootUpgrade);
                 }
             }
             catch (Exception)
@@ -1130,17 +1130,17 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         public bool DoesDeviceRequirePROFINETNetworkWarning(FirmwareUpgradeData AnItem)
         {
 
-            return (AnItem.DeviceInfo.DoesDeviceRequirePROFINETNetworkWarning() );
+            return AnItem.DeviceInfo.DoesDeviceRequirePROFINETNetworkWarning();
             
         }
         public bool IsDeviceConfiguredWithProfinetTemporaryDCPIPAddress(FirmwareUpgradeData AnItem)
         {
-            return (AnItem.DeviceInfo.IsDeviceConfiguredWithProfinetTemporaryDCPIPAddress() );
+            return AnItem.DeviceInfo.IsDeviceConfiguredWithProfinetTemporaryDCPIPAddress();
                        
         }
         public bool DoesDeviceRequireDHCPLinkLocalNetworkWarning(FirmwareUpgradeData AnItem)
         {
-            return (AnItem.DeviceInfo.DoesDeviceRequireDHCPLinkLocalNetworkWarning() );
+            return AnItem.DeviceInfo.DoesDeviceRequireDHCPLinkLocalNetworkWarning();
         }
         public bool WillDeviceRequireNewCommsConfigPassword(FirmwareUpgradeData AnItem)
         {
@@ -1159,7 +1159,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     // then it will not support new Comms Config Password, so we need to set it.
                     if ((AnItem.VersionToUpgradeHex & 0xF00) == 0x600)
                     {
-                        returnValue = (true);
+                        returnValue = true;
                     }
                 }
                 else if ((AnItem.DeviceInfo.FWNumeric & 0xF0) == 0x60)
@@ -1167,7 +1167,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     //If we're upgrading from V0.6x, then it will not support new Comms Config Password, so we need to set it.
                     if ((AnItem.VersionToUpgradeHex & 0xF00) == 0x600)
                     {
-                        returnValue = (true);
+                        returnValue = true;
                     }
                 }
             }
@@ -1181,7 +1181,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             // Exact match on the "EPackLite" plugin type only.
             if ((AnItem.DeviceTypeForUpgradePlugin == "EPackLite"))
             {
-                returnValue = (true);
+                returnValue = true;
             }
 
             return returnValue;
@@ -1261,7 +1261,6 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
                  if (result == System.Windows.Forms.DialogResult.OK)
                  {
-                     System.Environment.SpecialFolder root = folderBrowserDialog.RootFolder;
                      // The trailing backslash lets a file name be appended directly.
                      userConfigSettings.CloneFileSavePath = folderBrowserDialog.SelectedPath + "\\";
 
@@ -1300,7 +1299,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                 // The three tests run in order and the last one that holds wins. A mixed selection
                 // gives null, none selected gives false, and all selected gives true. An empty
                 // list passes both All tests and ends as true.
-                if (Firmwareupgradedata.Where<FirmwareUpgradeData>(x => x.SelectForUpgrade == false).Any())
+                if (Firmwareupgradedata.Where(x => x.SelectForUpgrade == false).Any())
                 {
                     SelectUnselectAllIsChecked = null;
                 }
@@ -1380,7 +1379,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                               if (!string.IsNullOrEmpty(UPFFilePath) || !File.Exists(UPFFilePath))
                               {
                                   // check whether any of the device information selected for the purpose of upgrade
-                                  if (Firmwareupgradedata.Any<FirmwareUpgradeData>(x => x.SelectForUpgrade == true))
+                                  if (Firmwareupgradedata.Any(x => x.SelectForUpgrade == true))
                                   {
                                       // Without a usable UPF file, only clone-only mode may go on.
                                       if (string.IsNullOrEmpty(UPFFilePath) || !File.Exists(UPFFilePath))
@@ -1642,7 +1641,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                              if (!string.IsNullOrEmpty(UPFFilePath) || !File.Exists(UPFFilePath))
                              {
                                  // check whether any of the device information selected for the purpose of upgrade
-                                 if (Firmwareupgradedata.Any<FirmwareUpgradeData>(x => x.SelectForUpgrade == true))
+                                 if (Firmwareupgradedata.Any(x => x.SelectForUpgrade == true))
                                  {
                                      // Boot upgrade always needs the normal firmware UPF, even in
                                      // clone-only mode.
@@ -1678,7 +1677,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                      // check whether any of the device has comms password is set.
                                      // check whether any of the device is compatible for boot upgrade 
                                      bool isAnyDeviceHasNoPasswordSet = false;
-                                     bool IsDeviceCompatibleForBootUpgrade = false;
+                                     bool isDeviceCompatibleForBootUpgrade = false;
                                      string deviceModbusSlaveAddress = "";
                                      string deviceIpAddress = "";
                                      EvritorDeviceUpgradeCompatibility evritorCompatibility = new EvritorDeviceUpgradeCompatibility();
@@ -1700,11 +1699,11 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                              // not block the run.
                                              if (evritorCompatibility.IsEPackTypeProductFamily(item))
                                              {
-                                                 IsDeviceCompatibleForBootUpgrade = true;
+                                                 isDeviceCompatibleForBootUpgrade = true;
                                              }
                                              else if (evritorCompatibility.IsEPackLiteTypeProductFamily(item))
                                              {
-                                                 IsDeviceCompatibleForBootUpgrade = true;
+                                                 isDeviceCompatibleForBootUpgrade = true;
                                              }
 
                                          }
@@ -1712,7 +1711,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                                      // Compatibility is checked before passwords, so an
                                      // incompatible selection is refused without offering password
                                      // setup.
-                                     if (!IsDeviceCompatibleForBootUpgrade)
+                                     if (!isDeviceCompatibleForBootUpgrade)
                                      {
                                          MessageDialog.Show("Evritor Firmware Manangement Tool",
                                                 "Devices Selected Do Not Support Boot Upgrade", "Boot Upgrade is only supported by the EPack and EPackLite product families.\n\nOther products to not require boot upgrade.", MessageDialogButtonGroup.OK, MessageDialogResult.OK, MessageDialogImage.Warning);
@@ -2098,7 +2097,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             (
                 (parameter) =>
                 {
-                    templateCreatetionsViewModel.BrowseCloneFile();
+                    templateInfoViewModel.BrowseCloneFile();
                 },
                 (parameter) => { return true; }
              );
@@ -2110,7 +2109,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     // An empty selection applies nothing.
                     if (SelectedComboboxTemplateItem != string.Empty)
                     {
-                        templateCreatetionsViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem, Firmwareupgradedata);
+                        templateInfoViewModel.ApplyTemplateToSelectedDevices(SelectedComboboxTemplateItem, Firmwareupgradedata);
                     }
                 },
                 (parameter) => { return true; }
@@ -2120,7 +2119,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             (
                 (parameter) =>
                 {
-                    templateCreatetionsViewModel.AddCommand();
+                    templateInfoViewModel.AddCommand();
                 }, (parameter) => { return true; }
             );
 
@@ -2157,15 +2156,13 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
         internal string GetTheNormalUpfFileExtractPath()
         {
-            string returnString = string.Empty;
-
             // Empty until InitializeServices has set the path.
             if(!string.IsNullOrEmpty(_upfExtractPath))
             {
                 return _upfExtractPath;
             }
 
-            return returnString;
+            return string.Empty;
         }
 
         public void StopZeroConfService()
@@ -2429,7 +2426,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         /// </summary>
         public bool UpdateFirmwareDatawithUPFfileInfo(string path)
         {
-            bool isUpfFileToDevelopmentBuild = false;
+            bool isUpfFileExtracted = false;
             // The path is stored, and the binding notified, before any checks, so it holds the
             // chosen file even when extraction fails.
             UPFFilePath = path;
@@ -2462,42 +2459,42 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                             // Each entry name is resolved to a full path under the extract folder.
                             // A name holding ".." or a rooted path can resolve somewhere else, and
                             // such entries are skipped rather than extracted.
-                            string path1 = Path.GetFullPath(Path.Combine(_upfExtractPath, entry.FullName));
+                            string entryPath = Path.GetFullPath(Path.Combine(_upfExtractPath, entry.FullName));
                             // The prefix comparison ignores case, matching how Windows compares
                             // paths.
-                            if (!path1.StartsWith(extractRoot, StringComparison.OrdinalIgnoreCase))
+                            if (!entryPath.StartsWith(extractRoot, StringComparison.OrdinalIgnoreCase))
                             {
                                 continue;
                             }
                             // A folder entry, whose name ends in a separator, only makes its folder.
-                            Directory.CreateDirectory(Path.GetDirectoryName(path1));
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
                             if (entry.Name.Length > 0)
                             {
-                                entry.ExtractToFile(path1);
+                                entry.ExtractToFile(entryPath);
                             }
                         }
                         // Becomes true only once the archive opened and every entry was handled
                         // without an exception. A missing file or an unreadable archive leaves it
                         // false; the browse command logs the first and reports the second.
-                        isUpfFileToDevelopmentBuild = true;
+                        isUpfFileExtracted = true;
                     }
                 }
                 else
                 {
-                    isUpfFileToDevelopmentBuild = false;
+                    isUpfFileExtracted = false;
                 }
                 // Also runs when the file does not exist, against the folder as the last
                 // extraction left it. An exception during extraction jumps past this call. The two
                 // flags the service fills are not read here.
-                bool isSuccessful = false;
-                bool isThisAValidUpfFile = false;
-                zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataCollection(Firmwareupgradedata, _upfExtractPath, ref isSuccessful, ref isThisAValidUpfFile);
+                bool willRequireFirmwareUpgrade = false;
+                bool willRequireBootUpgrade = false;
+                zeroConfDeviceInfoService.UpdateFirmwareUpgradeDataCollection(Firmwareupgradedata, _upfExtractPath, ref willRequireFirmwareUpgrade, ref willRequireBootUpgrade);
             }
             catch (Exception)
             {
             }
 
-            return isUpfFileToDevelopmentBuild;
+            return isUpfFileExtracted;
         }
 
         public bool CanExecute
