@@ -195,9 +195,9 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
             // The host bits of the third octet are added to the network value. Mask 252 leaves
             // 3 host values, so 4 becomes 7; mask 255 leaves none, so it stays.
-            int t = 255 - int.Parse(subNetMaskParts[2]);
-            int v = int.Parse(networkaddressparts[2]) + t;
-            subNetMaskParts[2] = v.ToString();
+            int thirdOctetHosts = 255 - int.Parse(subNetMaskParts[2]);
+            int thirdOctetEnd = int.Parse(networkaddressparts[2]) + thirdOctetHosts;
+            subNetMaskParts[2] = thirdOctetEnd.ToString();
 
             if (int.Parse(subNetMaskParts[3]) < 255)
             {
@@ -350,8 +350,8 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                     }                                       
                    
                     // Only events carrying a device status report a device. It goes to the
-                    // discovery service as an "add" on Modbus port 502 with a fixed revision and
-                    // index. The host name is passed for both name arguments.
+                    // discovery service as an "add" on Modbus port 502 with a fixed password flag
+                    // and Modbus address. The host name is passed for both name arguments.
                     if (scaninfo.deviceStatus != null)
                     {
                         // Both status and version must be present here. Otherwise the exception
@@ -365,12 +365,11 @@ namespace Evritor.FirmwareManagementTool.ViewModels
                         string port = "502";
                         string protocol = "NetworkScanning";
                         string ipaddress = scaninfo.ipaddress;
-                        string temphostname = scaninfo.HostName;
-                        string hostname = temphostname;
-                        string revision = "255";
-                        string index = "1";
+                        string hostname = scaninfo.HostName;
+                        string modbusAddress = "255";
+                        string pwset = "1";
                        
-                        zeroConfDeviceInfoService.OnDataChangeDeviceDiscoveryNotificationService(index, revision, swVersion, hwVersion, serialNumber, ModelNumber, VendorName, action, port, protocol, ipaddress, hostname, temphostname);
+                        zeroConfDeviceInfoService.OnDataChangeDeviceDiscoveryNotificationService(pwset, modbusAddress, swVersion, hwVersion, serialNumber, ModelNumber, VendorName, action, port, protocol, ipaddress, hostname, hostname);
                     }
                 });
             }
