@@ -240,7 +240,7 @@ namespace Evritor.FirmwareManagementTool.ViewModels
         }
 
         /// <summary>
-        /// Unit test_s the add update data offline.
+        /// Adds sample update data without contacting the server, for testing.
         /// </summary>
         public void UnitTest_AddUpdateDataOffline()
         {

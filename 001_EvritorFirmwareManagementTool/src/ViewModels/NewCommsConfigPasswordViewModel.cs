@@ -253,13 +253,13 @@ namespace Evritor.FirmwareManagementTool.ViewModels
             {
                 //Access Passed Parameters from View
                 
-                object[] o = (object[])commandParamter;
+                object[] parameters = (object[])commandParamter;
                 // The parameter must be an object array of PasswordBox, PasswordBox and Label, in
                 // that order, as built by Convert. Any other shape throws, and the method returns
                 // false.
-                PasswordBox password = (PasswordBox)o[0];
-                PasswordBox confirmpassword = (PasswordBox)o[1];
-                Label message = (Label)o[2];
+                PasswordBox password = (PasswordBox)parameters[0];
+                PasswordBox confirmpassword = (PasswordBox)parameters[1];
+                Label message = (Label)parameters[2];
             
                 // Cleared first, so a failed attempt leaves no earlier password behind.
                 NewPassword = string.Empty;
