@@ -71,9 +71,9 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
 
 		private void CloneFile_LostFocus(object sender, RoutedEventArgs e)
 		{
-			var controller = (TextBox)sender;
+			var textBox = (TextBox)sender;
 			_firmwaredata = (FirmwareUpgradeData)((FrameworkElement)sender).DataContext;
-			_firmwaredata.CloneFile = controller.Text;
+			_firmwaredata.CloneFile = textBox.Text;
 		}
 
         private void cbRowDetailsVis_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -90,8 +90,7 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
 
 		private void Expander_OnExpandedCollapsed(object sender, RoutedEventArgs e)
 		{
-			FirmwareUpgradeData firmwareUpgradeData = null;
-			firmwareUpgradeData = (FirmwareUpgradeData)((FrameworkElement)sender).DataContext;
+			FirmwareUpgradeData firmwareUpgradeData = (FirmwareUpgradeData)((FrameworkElement)sender).DataContext;
 
 			// Expanded and Collapsed both flip the row's details rather than setting them. The
 			// details therefore follow the expander only while the two start out in step.
@@ -547,15 +546,14 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
         {
             try
             {
-                var comboBoxItem = sender as ComboBox;
-                if (comboBoxItem != null)
+                var comboBox = sender as ComboBox;
+                if (comboBox != null)
                 {
-                    var item = (comboBoxItem.SelectedItem).ToString();
-                    string value = string.Empty;
+                    var item = comboBox.SelectedItem.ToString();
                     // On a miss, TryGetValue leaves value null. The mask box is then cleared and
                     // null is passed on with the interface name. If nothing is selected,
                     // SelectedItem is null and the exception is swallowed.
-                    _map.TryGetValue(item, out value);
+                    _map.TryGetValue(item, out string value);
                     this.txtBoxNetworkScanSubnetMask.Text = value;
                     _firmwareUpgradeOptionsViewModel.UpdateStartIPandEndIP(item, value);
                 }
@@ -567,11 +565,7 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
 
         public FirmwareUpgradeOptionsViewModel FirmwareUpgradeOptionsVMGetInstance()
         {
-            if (_firmwareUpgradeOptionsViewModel != null)
-            {
-                return _firmwareUpgradeOptionsViewModel;
-            }
-            return null;
+            return _firmwareUpgradeOptionsViewModel;
         }
     }
 }

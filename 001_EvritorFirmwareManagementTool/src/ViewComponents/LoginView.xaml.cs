@@ -10,7 +10,7 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
     /// </summary>
     public partial class LoginView : Window
     {
-        LoginViewModel logViewModel;
+        LoginViewModel loginViewModel;
 
         /// <summary>
         /// The view model receives this window before it becomes the DataContext, so the view model
@@ -20,9 +20,9 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
         {
             InitializeComponent();
 
-            logViewModel = new LoginViewModel();
-            logViewModel.MainContentLoginPassword = this;
-            DataContext = logViewModel;
+            loginViewModel = new LoginViewModel();
+            loginViewModel.MainContentLoginPassword = this;
+            DataContext = loginViewModel;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
         /// </summary>
         public LoginViewModel GetLoginViewModelInstance()
         {
-            return logViewModel;
+            return loginViewModel;
         }
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {

@@ -37,10 +37,9 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
             Close();
         }
         /// <summary>
-        /// Despite its name, this closes this password dialog. It lets code holding the window
-        /// close it.
+        /// Closes this password dialog, for code that holds the window.
         /// </summary>
-        public void CloseLoginWindow()
+        public void CloseNewCommsConfigPasswordWindow()
         {
             Close();
         }

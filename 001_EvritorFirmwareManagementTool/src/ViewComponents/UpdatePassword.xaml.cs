@@ -39,10 +39,9 @@ namespace Evritor.FirmwareManagementTool.ViewComponents
             Close();
         }
         /// <summary>
-        /// Despite its name, this closes this update-password dialog for code that holds the
-        /// window.
+        /// Closes this update-password dialog, for code that holds the window.
         /// </summary>
-        public void CloseLoginWindow()
+        public void CloseUpdatePasswordWindow()
         {
             Close();
         }
