@@ -52,11 +52,11 @@ namespace Evritor.DeviceDiscovery
         /// <returns>ahostName string</returns>
         public string ReadUrlStringAndGetHostName(string IPaddress)
         {
-            string hostName = "http://" + IPaddress;
+            string url = "http://" + IPaddress;
             string result = string.Empty;
             try
             {             
-                var myWebRequest = HttpWebRequest.CreateHttp(hostName);
+                var myWebRequest = HttpWebRequest.CreateHttp(url);
                 myWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 //To recieve the response
                 using var response = (HttpWebResponse)myWebRequest.GetResponse();

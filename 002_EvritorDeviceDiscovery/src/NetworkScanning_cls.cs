@@ -43,7 +43,7 @@ namespace Evritor.DeviceDiscovery
 
         private bool _updateModbusScanOnPingQueueCollectionChangedFlag;
 
-        private bool _updateEvritorDeviceScanOnModbuQueueCollectionChangedFlag;
+        private bool _updateEvritorDeviceScanOnModbusQueueCollectionChangedFlag;
 
         /// <summary>
         /// All three events are raised without a null check and from worker threads. Subscribe
@@ -89,11 +89,9 @@ namespace Evritor.DeviceDiscovery
             _startrange = GetIPaddressInInt(ipaddressfrom);
             _endrange = GetIPaddressInInt(ipaddressto);
 
-            //To get the timeout from combobox
-            string timelimit = timeOut;
             // Milliseconds handed to Ping.Send; a non-numeric string throws FormatException to the
             // caller before the counters are reset.
-            _timeout = Convert.ToInt32(timelimit);
+            _timeout = Convert.ToInt32(timeOut);
 
             // To update the value in progressbar.
             _noofreachabledevices = 0;
@@ -140,7 +138,7 @@ namespace Evritor.DeviceDiscovery
             Task.Factory.StartNew(() => StartPingMechanismFromPingIPRange(_cancellationToken), _cancellationToken);
             // Only the ping and Evritor stages start here; OnModbusScanAction must be called
             // separately for hosts to reach the Evritor stage.
-            isAnEvritorDeviceDevice();
+            ScanEvritorDevices();
 
 
         }
@@ -208,19 +206,17 @@ namespace Evritor.DeviceDiscovery
             {
                 using (var p = new Ping())
                 {
-                    IPAddress source = IPAddress.Parse(address);
                     //To get ping message.
-                    PingReply m = p.Send(address, timeout);
+                    PingReply reply = p.Send(address, timeout);
                     _pingScaninfo.ProgressInfo = "Pinging reachable device on : " + address + ". Device " + numberofdevicesscanned + " of " + _totalNoOfDevicesToBeScanned + " being scanned.";
                     //Update the Progress value in the progressbar.
-                    int noofdevicesscanned = (int)Math.Round((float)numberofdevicesscanned / _totalNoOfDevicesToBeScanned * (float)100);
                     // Position within the range as a rounded percentage. Math.Round rounds halves
                     // to even, so 1 of 8 (12.5) shows 12 and 254 of 254 shows 100.
-                    _pingScaninfo.ProgressValue = noofdevicesscanned;
+                    _pingScaninfo.ProgressValue = (int)Math.Round((float)numberofdevicesscanned / _totalNoOfDevicesToBeScanned * 100f);
                     _pingScaninfo.ScanStatus = string.Empty;
                     networkScanningPingInfoEvent(_pingScaninfo);
                     //To check Ping Status
-                    if (m.Status == IPStatus.Success)
+                    if (reply.Status == IPStatus.Success)
                     {
                         ModbusScanInfo modbusScanInfo = new ModbusScanInfo();
                         modbusScanInfo.IP = address;
@@ -236,8 +232,7 @@ namespace Evritor.DeviceDiscovery
                         _noofreachabledevices++;
                         _pingScaninfo.NoofDevicesFound = _noofreachabledevices;
                         //Update the Progress value in the progressbar.
-                        int noofdevicesscannedaftergettingpingstatus= (int)Math.Round((float)numberofdevicesscanned / _totalNoOfDevicesToBeScanned * (float)100);
-                        _pingScaninfo.ProgressValue = noofdevicesscannedaftergettingpingstatus;
+                        _pingScaninfo.ProgressValue = (int)Math.Round((float)numberofdevicesscanned / _totalNoOfDevicesToBeScanned * 100f);
                         // Tells the Modbus loop a new unprobed host is queued.
                         _updateModbusScanOnPingQueueCollectionChangedFlag = true;
                         networkScanningPingInfoEvent(_pingScaninfo);
@@ -246,8 +241,7 @@ namespace Evritor.DeviceDiscovery
                     else
                     {
                         //Update the Progress value in the progressbar.
-                        int noofdevicesscannedifpingisnotreadable = (int)Math.Round((float)numberofdevicesscanned / _totalNoOfDevicesToBeScanned * (float)100);
-                        _pingScaninfo.ProgressValue = noofdevicesscannedifpingisnotreadable;
+                        _pingScaninfo.ProgressValue = (int)Math.Round((float)numberofdevicesscanned / _totalNoOfDevicesToBeScanned * 100f);
                         _pingScaninfo.NoofDevicesFound = _noofreachabledevices;
                         _pingScaninfo.ScanStatus = string.Empty;
                         networkScanningPingInfoEvent(_pingScaninfo);
@@ -311,22 +305,22 @@ namespace Evritor.DeviceDiscovery
                         // every queued host has been probed; an empty queue counts as finished.
                         if (_pingMechanismStopped)
                         {
-                            bool statusflag = true;
+                            bool allHostsProbed = true;
                             if (_pingMechanismReachableDevicesCollection.Count > 0)
                             {
-                                //To get the PingMechanismtoModbusScanOBJ  from Queue
+                                //To get each queued host from Queue
                                 lock (_pingMechanismReachableDevicesCollection.SyncRoot)
                                 {
-                                    foreach (var pingmechanismtomodbusscanOBJ in _pingMechanismReachableDevicesCollection)
+                                    foreach (ModbusScanInfo queuedHost in _pingMechanismReachableDevicesCollection)
                                     {
-                                        if (!((ModbusScanInfo)pingmechanismtomodbusscanOBJ).isDeviceScanned)
+                                        if (!queuedHost.isDeviceScanned)
                                         {
-                                            statusflag = false;
+                                            allHostsProbed = false;
                                         }
                                     }
                                 }
                             }
-                            _modbusScanMechanismStopped = statusflag;
+                            _modbusScanMechanismStopped = allHostsProbed;
                         }
                     }
                 }, _cancellationToken);
@@ -357,7 +351,6 @@ namespace Evritor.DeviceDiscovery
                     string message = "00 02 00 00 00 06 FF 08 00 00 00 01";
                     Byte[] data = new byte[] { 0x00, 0x02, 0x00, 0x00, 0x00, 0x06, 0xFF, 0x08, 0x00, 0x00, 0x00, 0x01 };
                     NetworkStream stream = client.GetStream();                 
-                    ScanPingInfoUpdate info = new ScanPingInfoUpdate();
                     // Send the message to the connected TcpServer. 
                     stream.Write(data, 0, data.Length);
                     Console.WriteLine("Sent: {0}", message);
@@ -366,11 +359,9 @@ namespace Evritor.DeviceDiscovery
                     Byte[] buffer = new byte[12];
 
                     // Read the first batch of the TcpServer response bytes.
-                    string responseData = string.Empty;
                     // Reads at most twelve bytes; one Read may return fewer, and returns zero if
                     // the device closed the connection.
                     Int32 bytes = stream.Read(buffer, 0, data.Length);
-                    responseData = System.Text.Encoding.ASCII.GetString(buffer, 0, bytes);
                     _modbusScanInfo.ProgressInfo = "Pinging reachable modbus device on : " + server + ". Device " + noOfModbusDevicesScanned + " of " + modbusDeviceCount + " being scanned.";
                     networkScanningModbusInfoEvent(_modbusScanInfo);
 
@@ -389,7 +380,7 @@ namespace Evritor.DeviceDiscovery
                             _modbusScanReachableDevicesCollection.Enqueue(evritorDeviceInfo);
                         }
                         // Tells the Evritor loop a new host is queued.
-                        _updateEvritorDeviceScanOnModbuQueueCollectionChangedFlag = true;
+                        _updateEvritorDeviceScanOnModbusQueueCollectionChangedFlag = true;
                         networkScanningModbusInfoEvent(_modbusScanInfo);
                         _modbusScanInfo.ScanStatus = string.Empty;
 
@@ -425,7 +416,7 @@ namespace Evritor.DeviceDiscovery
         /// the whole scan when nothing is left. One EvritorDeviceScanning instance serves every
         /// host.
         /// </summary>
-        private void isAnEvritorDeviceDevice()
+        private void ScanEvritorDevices()
         {
             try
             {
@@ -435,7 +426,7 @@ namespace Evritor.DeviceDiscovery
                     while (!_cancellationToken.IsCancellationRequested)
                     {
 
-                        if (_updateEvritorDeviceScanOnModbuQueueCollectionChangedFlag)
+                        if (_updateEvritorDeviceScanOnModbusQueueCollectionChangedFlag)
                         {
                             // Locked for the same reason as the ping queue; the Modbus loop waits
                             // at its Enqueue while a host is read, which may include the OPC round
@@ -467,7 +458,7 @@ namespace Evritor.DeviceDiscovery
                                                     _evritorDeviceScanInfo.ScanStatus = string.Empty;
                                                 }
                                                 scanInfo.isDeviceModbusScanned = true;
-                                                _updateEvritorDeviceScanOnModbuQueueCollectionChangedFlag = false;
+                                                _updateEvritorDeviceScanOnModbusQueueCollectionChangedFlag = false;
                                             }
                                         }
                                     }
@@ -481,12 +472,12 @@ namespace Evritor.DeviceDiscovery
                             bool modbusScanMechanismStop = true;
                             if (_modbusScanReachableDevicesCollection.Count > 0)
                             {
-                                //To get the PingMechanismtoModbusScanOBJ  from Queue
+                                //To get each queued host from Queue
                                 lock (_modbusScanReachableDevicesCollection.SyncRoot)
                                 {
-                                    foreach (var modbusscanOBJ in _modbusScanReachableDevicesCollection)
+                                    foreach (EvritorDeviceInfo queuedHost in _modbusScanReachableDevicesCollection)
                                     {
-                                        if (!((EvritorDeviceInfo)modbusscanOBJ).isDeviceModbusScanned)
+                                        if (!queuedHost.isDeviceModbusScanned)
                                         {
                                             modbusScanMechanismStop = false;
                                         }
