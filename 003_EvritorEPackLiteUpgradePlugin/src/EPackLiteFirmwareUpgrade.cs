@@ -413,7 +413,6 @@ namespace Evritor.EPackLiteUpgradePlugin
         public bool Perform_PostUpgrade()
         {
             var progressInfo = string.Empty;
-            var connectionStatus = string.Empty;
             // Clone-file mode upgraded nothing, as in the two steps before.
             if (this._skipFirmwareUpdateAndLoadCloneFile)
                 return true;
@@ -429,8 +428,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                     this.deviceStatus = this.httpManager.GetDeviceStatusWithAutoRetries(this._firmwareUpgradeDeviceInfo.DeviceInfo.IP);
                     if (this.deviceStatus != null)
                     {
-                        var version = string.Empty;
-                        version = this.unPackandVerifyUpgrades.GetFormattedMajorMinorVersion(
+                        var version = this.unPackandVerifyUpgrades.GetFormattedMajorMinorVersion(
                             this.deviceStatus.version.device);
                         if (!string.IsNullOrEmpty(version) && (this.handleUpgradeOptions != null))
                         {
@@ -567,7 +565,7 @@ namespace Evritor.EPackLiteUpgradePlugin
             }
         }
 
-        private bool Execute_Device(string firmwarefilename, FirmwareUpgradeData item, BackgroundWorker worker,
+        private bool Execute_Device(string devicefilename, FirmwareUpgradeData item, BackgroundWorker worker,
             UIFirmwareupgradedata uiFirmwareData, bool userClickedBootUpgradeButton)
         {
             try
@@ -595,7 +593,7 @@ namespace Evritor.EPackLiteUpgradePlugin
                 progressInfo = "Sending device upgrade to the unit...";
                 UpdateLogInfoAndProgressInfo(progressInfo, progressInfo, 50, 75);
                 LogManager.WriteMessage("Sending the device upgrade to the Instrument...");
-                if (this.tftpManager.DoTFTPUpgrade(this._extractPath, "device", item.DeviceInfo.IP, firmwarefilename))
+                if (this.tftpManager.DoTFTPUpgrade(this._extractPath, "device", item.DeviceInfo.IP, devicefilename))
                 {
                     LogManager.WriteMessage("Successfully sent device upgrade to the Instrument");
 
