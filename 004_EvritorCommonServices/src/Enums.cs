@@ -40,10 +40,7 @@ namespace Evritor.CommonServices {
         /// </summary>
         None,						// Ini file and device are at same version
         Upgrade,					// Upgrade to version required
-        Downgrade,					// Downgrade to version required
-        NotAvailable = None,
-        Available = Upgrade,
-        DowngradeAvailable = Downgrade
+        Downgrade					// Downgrade to version required
     }
     #endregion
 }

@@ -517,15 +517,15 @@ namespace Evritor.FirmwareManagementTool.ModelServices
                     // Only these three results change the text; any other result keeps the
                     // previous SuggestedUpgrade.
                     SuggestedUpgrade iniDeviceStatus = unPackAndVerifyUpgrades.CheckIfItIsUpgrade(item.DeviceInfo.FW, devVersion);
-                    if (iniDeviceStatus == SuggestedUpgrade.Available)
+                    if (iniDeviceStatus == SuggestedUpgrade.Upgrade)
                     {
                         item.SuggestedUpgrade = "Yes (Upgrade Required)";
                     }
-                    if (iniDeviceStatus == SuggestedUpgrade.DowngradeAvailable)
+                    if (iniDeviceStatus == SuggestedUpgrade.Downgrade)
                     {
                         item.SuggestedUpgrade = "No (Downgrade)";
                     }
-                    if (iniDeviceStatus == SuggestedUpgrade.NotAvailable)
+                    if (iniDeviceStatus == SuggestedUpgrade.None)
                     {
                         item.SuggestedUpgrade = "No (Same Version)";
                     }
