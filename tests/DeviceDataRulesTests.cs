@@ -64,11 +64,11 @@ namespace Evritor.Tests
             Assert.True(epack.EnablePerformLoadNewCloneFileOnlyOption());
             Assert.Equal(ConfigOptions.UploadNewConfig, epack.ConfigOptions);
             Assert.False(epack.EnableDisableConfigOptionsCombobox);
-            Assert.True(epack.EnableGridRowDetailsCloneFileBrowseButton);
+            Assert.True(epack.EnableDisableGridRowDetailsCloneFileBrowseButton);
             epack.DisablePerformLoadNewCloneFileOnlyOption(true);
             Assert.Equal(ConfigOptions.RestoreConfig, epack.ConfigOptions);
             Assert.True(epack.EnableDisableConfigOptionsCombobox);
-            Assert.False(epack.EnableGridRowDetailsCloneFileBrowseButton);
+            Assert.False(epack.EnableDisableGridRowDetailsCloneFileBrowseButton);
 
             FirmwareUpgradeData lite = Row("EPackLite", "EPackLite", "E1A1", "V1.00");
             lite.ConfigOptions = ConfigOptions.ConfIN;

@@ -24,7 +24,7 @@ namespace Evritor.CommonServices
         string _ipPort;
         string _slaveId;
         string _vendorId;/* Vendor ID of the device eg 341 for eTE2300 and 411- EGS etc */
-        string _hwTypeAndVersion;
+        string _deviceTypeAndVersion;
         public string HostName
         {
             get { return this._hostname; }
@@ -124,10 +124,10 @@ namespace Evritor.CommonServices
 
         public string DeviceTypeAndVersion
         {
-            get { return this._hwTypeAndVersion; }
+            get { return this._deviceTypeAndVersion; }
             set
             {
-                this._hwTypeAndVersion = value;
+                this._deviceTypeAndVersion = value;
                 Notify("DeviceTypeAndVersion");
             }
         }
@@ -570,13 +570,8 @@ namespace Evritor.CommonServices
             set
             {
                 _enableDisableGridRowDetailsCloneFileBrowseButton = value;
-                Notify("EnableDisableGridRowDetailsCloneFileBrowseButton", "EnableGridRowDetailsCloneFileBrowseButton");
+                Notify("EnableDisableGridRowDetailsCloneFileBrowseButton");
             }
-        }
-        public bool EnableGridRowDetailsCloneFileBrowseButton
-        {
-            get { return EnableDisableGridRowDetailsCloneFileBrowseButton; }
-            set { EnableDisableGridRowDetailsCloneFileBrowseButton = value; }
         }
 
         /// <summary>

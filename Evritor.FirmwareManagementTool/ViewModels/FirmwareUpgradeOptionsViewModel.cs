@@ -2345,19 +2345,19 @@ namespace Evritor.FirmwareManagementTool.ViewModels
 
                             }
                         
-                            item.EnableGridRowDetailsCloneFileBrowseButton = true;
+                            item.EnableDisableGridRowDetailsCloneFileBrowseButton = true;
                         }
                         else
                         {
                             // enable disable the browse button for the clone file 
-                            item.EnableGridRowDetailsCloneFileBrowseButton = false;
+                            item.EnableDisableGridRowDetailsCloneFileBrowseButton = false;
                         }
                     }
                     else
                     {
                         if (item.ConfigOptions == ConfigOptions.UploadNewConfig)
                         {
-                            item.EnableGridRowDetailsCloneFileBrowseButton = true;
+                            item.EnableDisableGridRowDetailsCloneFileBrowseButton = true;
                             OpenFileDialog dlg = new OpenFileDialog();
 
                             // Set filter for file extension and default file extension

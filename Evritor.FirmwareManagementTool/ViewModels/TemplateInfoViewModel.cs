@@ -227,7 +227,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                                 firmwareUpgradeData.TemplateName = "NA";
                                 firmwareUpgradeData.CloneFile = string.Empty;
                                 firmwareUpgradeData.ConfigOptions = ConfigOptions.RestoreConfig;
-                                firmwareUpgradeData.EnableGridRowDetailsCloneFileBrowseButton = false;
+                                firmwareUpgradeData.EnableDisableGridRowDetailsCloneFileBrowseButton = false;
                             }
                             else
                             {
@@ -347,7 +347,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                 {
                     foreach (FirmwareUpgradeData firmwareUpgradeData in firmwareupgradedata)
                     {
-                        firmwareUpgradeData.EnableGridRowDetailsCloneFileBrowseButton = false;
+                        firmwareUpgradeData.EnableDisableGridRowDetailsCloneFileBrowseButton = false;
                         firmwareUpgradeData.DataGridRowDetailsExpand = false;
                     }
 
@@ -380,7 +380,7 @@ MessageDialogButtonGroup.Ok, MessageDialogResult.Ok, MessageDialogImage.Warning)
                             firmwareUpgradeData.TemplateName = selectedTemplateData.TemplateName;
                             firmwareUpgradeData.CloneFile = selectedTemplateData.CloneFilePath;
                             firmwareUpgradeData.ConfigOptions = selectedTemplateData.ConfigOptions;
-                            firmwareUpgradeData.EnableGridRowDetailsCloneFileBrowseButton = false;
+                            firmwareUpgradeData.EnableDisableGridRowDetailsCloneFileBrowseButton = false;
                             firmwareUpgradeData.UpdateCloneConfigOptionsCombobox();
                         }
                     }
