@@ -221,11 +221,11 @@ namespace Evritor.CommonServices
         /// <returns></returns>
         public bool IstheDeviceAndIniFileMajorVersionSame(string deviceversion, string inifileversion)
         {
-            UnPackAndVerifyUpgrades obj = new UnPackAndVerifyUpgrades();
+            UnPackAndVerifyUpgrades versions = new UnPackAndVerifyUpgrades();
 
             // Example: "v4.06.064" joins to "v406", giving digits 406 and major 4.
-            var deviceMajorVersion = obj.GetMajorVersionNumber(deviceversion);
-            var upfMajorVersion = obj.GetMajorVersionNumber(inifileversion);
+            var deviceMajorVersion = versions.GetMajorVersionNumber(deviceversion);
+            var upfMajorVersion = versions.GetMajorVersionNumber(inifileversion);
             if (deviceMajorVersion == upfMajorVersion)
             {
                 return true;
@@ -243,10 +243,10 @@ namespace Evritor.CommonServices
         /// <returns></returns>
         public bool IstheDeviceAndIniFileMajorVersionEitherTwoOrThree(string deviceversion, string inifileversion)
         {
-            UnPackAndVerifyUpgrades obj = new UnPackAndVerifyUpgrades();
+            UnPackAndVerifyUpgrades versions = new UnPackAndVerifyUpgrades();
 
-            var deviceMajorVersion = obj.GetMajorVersionNumber(deviceversion);
-            var upfMajorVersion = obj.GetMajorVersionNumber(inifileversion);
+            var deviceMajorVersion = versions.GetMajorVersionNumber(deviceversion);
+            var upfMajorVersion = versions.GetMajorVersionNumber(inifileversion);
             // Across majors only the step from 2 to 3 is allowed. Every other cross-major pair
             // gives false, and 3 to 2 is also logged.
             if (deviceMajorVersion == 2 && upfMajorVersion == 3)
@@ -273,13 +273,13 @@ namespace Evritor.CommonServices
             // The last three characters of each string are parsed as an integer. All three strings
             // must be at least three characters long and end in digits, or Substring or int.Parse
             // throws, and nothing here catches it.
-            var _deviceMajorVersion = deviceversion.Substring((deviceversion.Length - 3));
-            var _bootversion = bootVersion.Substring(bootVersion.Length - 3);
-            var _upfFileMajorVersion = inifileversion.Substring(inifileversion.Length - 3);
+            var deviceVersionTail = deviceversion.Substring(deviceversion.Length - 3);
+            var bootVersionTail = bootVersion.Substring(bootVersion.Length - 3);
+            var upfVersionTail = inifileversion.Substring(inifileversion.Length - 3);
 
-            var deviceMajorVersion = int.Parse(_deviceMajorVersion);
-            var bootMajorVersion = int.Parse(_bootversion);
-            var upfMajorVersion = int.Parse(_upfFileMajorVersion);
+            var deviceMajorVersion = int.Parse(deviceVersionTail);
+            var bootMajorVersion = int.Parse(bootVersionTail);
+            var upfMajorVersion = int.Parse(upfVersionTail);
             
             // Once the boot tail reaches 504, package tails 500 and 502 are refused. Any other
             // combination is allowed.
@@ -325,7 +325,7 @@ namespace Evritor.CommonServices
         private bool GetDeviceStatus(string ipAddress)
         {
             bool status = false;
-            for (Int32 isuccess = 0; isuccess < 3; isuccess++)
+            for (Int32 attempt = 0; attempt < 3; attempt++)
             {
                 deviceStatus = this.httpManager.GetDeviceStatus(ipAddress);
                 if (deviceStatus != null)

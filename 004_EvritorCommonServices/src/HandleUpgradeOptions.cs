@@ -22,8 +22,7 @@ namespace Evritor.CommonServices
         /// <returns>UpgradeOptions Instance -- loaded with required data</returns>
         public UpgradeOptions UpdateUpgradeOptions(IniFileAvailableUpgradeData iniFileData, string devVersion)
         {
-            UpgradeOptions upgradeScreenData = null;
-            upgradeScreenData = new UpgradeOptions();
+            UpgradeOptions upgradeScreenData = new UpgradeOptions();
 
             // Contains is a substring test on the upgrades list, so any entry containing "boot"
             // sets this flag. A null Upgrades throws.
@@ -56,12 +55,12 @@ namespace Evritor.CommonServices
 
             if (upgradeScreenData.DeviceUpgradeFound && iniFileData.DeviceVersion.Length > 0)
             {
-                UnPackAndVerifyUpgrades obj = new UnPackAndVerifyUpgrades();
+                UnPackAndVerifyUpgrades versions = new UnPackAndVerifyUpgrades();
 
                 SuggestedUpgrade devUpgradetype = SuggestedUpgrade.None;
-                if (obj != null)
+                if (versions != null)
                 {
-                    devUpgradetype = obj.CheckIfItIsUpgrade(devVersion, iniFileData.DeviceVersion);
+                    devUpgradetype = versions.CheckIfItIsUpgrade(devVersion, iniFileData.DeviceVersion);
                 }
 
                 if (devUpgradetype == SuggestedUpgrade.Downgrade)
@@ -92,11 +91,11 @@ namespace Evritor.CommonServices
 
         public void UpdateUIwithUpgradeOptionsData(string IniFileVersion, FirmwareUpgradeData item)
         {
-            UnPackAndVerifyUpgrades obj = new UnPackAndVerifyUpgrades();
+            UnPackAndVerifyUpgrades versions = new UnPackAndVerifyUpgrades();
 
-            if (obj != null && item != null)
+            if (versions != null && item != null)
             {
-                var upgradetype = obj.CheckIfItIsUpgrade(item.DeviceInfo.FW, IniFileVersion);
+                var upgradetype = versions.CheckIfItIsUpgrade(item.DeviceInfo.FW, IniFileVersion);
                 // A None result shows "Same Version" here even when it came from a parse failure.
                 if (upgradetype == SuggestedUpgrade.Downgrade)
                 {
@@ -137,15 +136,15 @@ namespace Evritor.CommonServices
                 int devVer;
                 if (strDevVer.Contains("."))
                 {
-                    var str1 = strDevVer.Split('.');
-                    strDevVer = str1[0] + str1[1];
+                    var devVerParts = strDevVer.Split('.');
+                    strDevVer = devVerParts[0] + devVerParts[1];
                 }
 
                 strAvailVer = AvailVer;
                 if (strAvailVer.Contains("."))
                 {
-                    var str2 = strAvailVer.Split('.');
-                    strAvailVer = str2[0] + str2[1];
+                    var availVerParts = strAvailVer.Split('.');
+                    strAvailVer = availVerParts[0] + availVerParts[1];
                 }
 
                 avlVer = int.Parse(Regex.Match(strAvailVer, @"\d+").Value);
@@ -200,7 +199,7 @@ namespace Evritor.CommonServices
 
             // Up to three immediate attempts with no delay between them. Null after all three
             // means the device did not answer.
-            for (Int32 isuccess = 0; isuccess < 3; isuccess++)
+            for (Int32 attempt = 0; attempt < 3; attempt++)
             {
                 deviceStatus = httpManager.GetDeviceStatus(IP_address);
                 if (deviceStatus != null)

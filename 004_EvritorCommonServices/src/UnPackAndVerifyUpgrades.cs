@@ -184,15 +184,15 @@ namespace Evritor.CommonServices
                 // not 406.
                 if (strDevVer.Contains("."))
                 {
-                    var str1 = strDevVer.Split('.');
-                    strDevVer = str1[0] + str1[1];
+                    var devVerParts = strDevVer.Split('.');
+                    strDevVer = devVerParts[0] + devVerParts[1];
                 }
 
                 string strAvailVer = AvailVer;
                 if (strAvailVer.Contains("."))
                 {
-                    var str2 = strAvailVer.Split('.');
-                    strAvailVer = str2[0] + str2[1];
+                    var availVerParts = strAvailVer.Split('.');
+                    strAvailVer = availVerParts[0] + availVerParts[1];
                 }
 
                 int avlVer = int.Parse(Regex.Match(strAvailVer, @"\d+").Value);
@@ -232,8 +232,7 @@ namespace Evritor.CommonServices
         {
             // If Find is absent, IndexOf returns -1 and Remove throws ArgumentOutOfRangeException.
             int Place = Source.IndexOf(Find);
-            string result = Source.Remove(Place, Find.Length).Insert(Place, Replace);
-            return result;
+            return Source.Remove(Place, Find.Length).Insert(Place, Replace);
         }
 
         /// <summary>
@@ -260,10 +259,10 @@ namespace Evritor.CommonServices
                     // The version follows the hex word and its letter, and its major and minor
                     // parts are joined: "4.06.064" gives "406".
                     intVersion = version.Substring(version.LastIndexOf(' ') + 1);
-                    string tes2 = Regex.Match(intVersion, @"[A-Za-z]").Value;
-                    if ((!String.IsNullOrEmpty(tes2)))
+                    string versionLetter = Regex.Match(intVersion, @"[A-Za-z]").Value;
+                    if ((!String.IsNullOrEmpty(versionLetter)))
                     {
-                        int idx = intVersion.IndexOf(tes2);
+                        int idx = intVersion.IndexOf(versionLetter);
                         intVersion = intVersion.Substring(idx + 1);
                     }
                     if (intVersion.Contains("."))
@@ -344,15 +343,13 @@ namespace Evritor.CommonServices
             string strDevVer = devVersion;
             if (strDevVer.Contains("."))
             {
-                var str1 = strDevVer.Split('.');
-                strDevVer = str1[0] + str1[1];
+                var parts = strDevVer.Split('.');
+                strDevVer = parts[0] + parts[1];
             }
 
             // Integer division drops the two minor digits. Example: "V2.64" becomes "V264", then
             // 264, then 2. No digits makes int.Parse throw, and nothing here catches it.
-            var MajorVer = int.Parse(Regex.Match(strDevVer, @"\d+").Value) / 100;
-
-            return MajorVer;
+            return int.Parse(Regex.Match(strDevVer, @"\d+").Value) / 100;
         }
     }
 }
