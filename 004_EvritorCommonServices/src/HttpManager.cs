@@ -29,10 +29,10 @@ namespace Evritor.CommonServices
                 // The response body is ignored. Any exception gives false, including the
                 // WebException GetResponse throws on a non-success status.
                 var url = "http://" + IPAddress + "/resetinstrument";
-                HttpWebRequest getDeviceStatusRequest = (HttpWebRequest)WebRequest.Create(url);
-                getDeviceStatusRequest.Credentials = CredentialCache.DefaultCredentials;
-                var upgradeCompletedRequest = (HttpWebResponse)getDeviceStatusRequest.GetResponse();
-                upgradeCompletedRequest.Close();
+                HttpWebRequest resetRequest = (HttpWebRequest)WebRequest.Create(url);
+                resetRequest.Credentials = CredentialCache.DefaultCredentials;
+                var resetResponse = (HttpWebResponse)resetRequest.GetResponse();
+                resetResponse.Close();
                 return true;
             }
             catch (Exception exc)
@@ -82,19 +82,19 @@ namespace Evritor.CommonServices
         {
             // At most three back-to-back attempts with no pause. Each failed attempt also writes a
             // log line from GetDeviceStatus.
-            DeviceStatus DeviceStatus = null;
+            DeviceStatus deviceStatus = null;
 
             // keep trying to connect until success or 3 attempts
-            for (Int32 isuccess = 0; isuccess < 3; isuccess++)
+            for (Int32 attempt = 0; attempt < 3; attempt++)
             {
-                DeviceStatus = this.GetDeviceStatus(IP_address);
-                if (DeviceStatus != null)
+                deviceStatus = this.GetDeviceStatus(IP_address);
+                if (deviceStatus != null)
                 {
                     break;
                 }
             }
 
-            return DeviceStatus;
+            return deviceStatus;
         }
 
         /// <summary>
@@ -108,21 +108,21 @@ namespace Evritor.CommonServices
 
             // A device that does not answer counts as not bad, as does an upgradetype other than
             // boot, firmware or device.
-            DeviceStatus DeviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+            DeviceStatus deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
 
-            if (DeviceStatus != null)
+            if (deviceStatus != null)
             {
                 // Assumes the JSON held a version object. If it is absent, this member access
                 // throws NullReferenceException, which is not caught here.
-                if ((upgradetype == "boot") && (DeviceStatus.version.boot == "bad"))
+                if ((upgradetype == "boot") && (deviceStatus.version.boot == "bad"))
                 {
                     return true;
                 }
-                else if ((upgradetype == "firmware") && (DeviceStatus.version.firmware == "bad"))
+                else if ((upgradetype == "firmware") && (deviceStatus.version.firmware == "bad"))
                 {
                     return true;
                 }
-                else if ((upgradetype == "device") && (DeviceStatus.version.device == "bad"))
+                else if ((upgradetype == "device") && (deviceStatus.version.device == "bad"))
                 {
                     return true;
                 }
@@ -137,11 +137,11 @@ namespace Evritor.CommonServices
         /// <returns></returns>
         public bool IsDeviceInFUPMode(string ipAddress)
         {
-            DeviceStatus DeviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+            DeviceStatus deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
 
             // The mode is compared exactly and case-sensitively; a device that does not answer is
             // reported as not in FUP mode. The status object must be present in the JSON.
-            if ((DeviceStatus != null) && (DeviceStatus.status.mode == "fup"))
+            if ((deviceStatus != null) && (deviceStatus.status.mode == "fup"))
             {
                 return true;
             }
@@ -157,9 +157,9 @@ namespace Evritor.CommonServices
         /// <returns></returns>
         public bool IsDeviceInConfigMode(string ipAddress)
         {
-            DeviceStatus DeviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+            DeviceStatus deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
 
-            if ((DeviceStatus != null) && (DeviceStatus.status.mode == "config"))
+            if ((deviceStatus != null) && (deviceStatus.status.mode == "config"))
             {
                 return true;
             }
@@ -182,7 +182,6 @@ namespace Evritor.CommonServices
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + IPAddress + "/upgrade/boot");
                 string boundary = "***boundaryEvritor***";
-                string file = filePath;
                 request.Method = "POST";
                 request.ContentType = "multipart/form-data; boundary=" + boundary;
                 request.KeepAlive = true;
@@ -206,7 +205,7 @@ namespace Evritor.CommonServices
 
                     // Write the file part header
                     writer.Write("\r\n--" + boundary + "\r\n");
-                    writer.Write("Content-Disposition: form-data;" + "name=\"{0}\";" + "filename=\"{1}\"\r\n" + "Content-Type: {2}\r\n\r\n", "firmware", Path.GetFileName(file), "application/octet-stream");
+                    writer.Write("Content-Disposition: form-data;" + "name=\"{0}\";" + "filename=\"{1}\"\r\n" + "Content-Type: {2}\r\n\r\n", "firmware", Path.GetFileName(filePath), "application/octet-stream");
                     // This flush is required because the file bytes go straight into memStream,
                     // bypassing the writer's buffer; otherwise the headers would land after the
                     // file data. A StreamWriter on a stream writes UTF-8 without a byte order
@@ -214,7 +213,7 @@ namespace Evritor.CommonServices
                     writer.Flush();
 
                     // Read the file data and write  to request Memory Stream
-                    using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
+                    using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         var buffer = new Byte[1024];
                         var bytesRead = 0;
