@@ -52,11 +52,10 @@ namespace Evritor.CommonServices
         }
         #endregion
        
-        public bool VerifyUpgradeOptionsParameters(FirmwareUpgradeData firmwareUpgradeDeviceInfo, string upfFilePath)
+        public bool VerifyUpgradeOptionsParameters(FirmwareUpgradeData item, string upfFilePath)
         {
             try
             {
-                FirmwareUpgradeData item = firmwareUpgradeDeviceInfo;
                 // Must run before the checks below, which read the fields it fills.
                 InitializeLocalVariables(item);
                 this._extractPath = upfFilePath;
@@ -300,77 +299,67 @@ namespace Evritor.CommonServices
                 string strMacAdress = string.Empty;
                 if (deviceType == "EPC2000")
                 {
-                    string val1, val2, val3, val4, val5, val6;
+                    string mac1, mac2, mac3, mac4, mac5, mac6;
                     // EPC2000 exposes the MAC as six separate decimal byte values that are joined
                     // as hex below.
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC1", out val1);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC2", out val2);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC3", out val3);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC4", out val4);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC5", out val5);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC6", out val6);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC1", out mac1);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC2", out mac2);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC3", out mac3);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC4", out mac4);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC5", out mac5);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.Ethernet.Network.MAC6", out mac6);
                     // A null or non-numeric reading makes int.Parse throw, so the method returns
                     // an empty string rather than a partial MAC.
-                    int tempVar1 = int.Parse(val1);
-                    int tempVar2 = int.Parse(val2);
-                    int tempVar3 = int.Parse(val3);
-                    int tempVar4 = int.Parse(val4);
-                    int tempVar5 = int.Parse(val5);
-                    int tempVar6 = int.Parse(val6);
-
-                    val1 = tempVar1.ToString("X");
-                    val2 = tempVar2.ToString("X");
-                    val3 = tempVar3.ToString("X");
-                    val4 = tempVar4.ToString("X");
-                    val5 = tempVar5.ToString("X");
-                    val6 = tempVar6.ToString("X");
+                    mac1 = int.Parse(mac1).ToString("X");
+                    mac2 = int.Parse(mac2).ToString("X");
+                    mac3 = int.Parse(mac3).ToString("X");
+                    mac4 = int.Parse(mac4).ToString("X");
+                    mac5 = int.Parse(mac5).ToString("X");
+                    mac6 = int.Parse(mac6).ToString("X");
 
                     // Pads each byte to two hex digits, so MAC1=0 and MAC2=171 give "00AB"; the
                     // result is grouped in pairs, e.g. "00AB-0102-0304".
-                    if (val1.Length < 2)
-                        val1 = "0" + val1;
-                    if (val2.Length < 2)
-                        val2 = "0" + val2;
-                    if (val3.Length < 2)
-                        val3 = "0" + val3;
-                    if (val4.Length < 2)
-                        val4 = "0" + val4;
-                    if (val5.Length < 2)
-                        val5 = "0" + val5;
-                    if (val6.Length < 2)
-                        val6 = "0" + val6;
-                    strMacAdress = val1 + val2 + "-" + val3 + val4 + "-" + val5 + val6;
+                    if (mac1.Length < 2)
+                        mac1 = "0" + mac1;
+                    if (mac2.Length < 2)
+                        mac2 = "0" + mac2;
+                    if (mac3.Length < 2)
+                        mac3 = "0" + mac3;
+                    if (mac4.Length < 2)
+                        mac4 = "0" + mac4;
+                    if (mac5.Length < 2)
+                        mac5 = "0" + mac5;
+                    if (mac6.Length < 2)
+                        mac6 = "0" + mac6;
+                    strMacAdress = mac1 + mac2 + "-" + mac3 + mac4 + "-" + mac5 + mac6;
                     
                 }
                 else
                 {
-                    string val1, val2, val3;
+                    string mac12, mac34, mac56;
                     // Other devices expose the MAC as three 16-bit words, each read as a decimal
                     // string.
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.MAC12", out val1);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.MAC34", out val2);
-                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.MAC56", out val3);
-                    int tempVar1 = int.Parse(val1);
-                    int tempVar2 = int.Parse(val2);
-                    int tempVar3 = int.Parse(val3);
-                    val1 = tempVar1.ToString("X4");
-                    val2 = tempVar2.ToString("X4");
-                    val3 = tempVar3.ToString("X4");
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.MAC12", out mac12);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.MAC34", out mac34);
+                    syderelOPCManager.ReadOPCItemValue(opcRoot, @"Comms.MAC56", out mac56);
+                    mac12 = int.Parse(mac12).ToString("X4");
+                    mac34 = int.Parse(mac34).ToString("X4");
+                    mac56 = int.Parse(mac56).ToString("X4");
                     // Each word has four hex digits, e.g. 0x5 becomes "0005" and 0xABC becomes
                     // "0ABC", giving a MAC such as "0001-00AB-1234".
-                    if (val1.Length < 2)
-                        val1 = "000" + val1;
-                    if (val1.Length < 3)
-                        val1 = "00" + val1;
-                    if (val2.Length < 2)
-                        val2 = "000" + val2;
-                    if (val2.Length < 3)
-                        val2 = "00" + val2;
-                    if (val3.Length < 2)
-                        val3 = "000" + val3;
-                    if (val3.Length < 3)
-                        val3 = "00" + val3;
-                    strMacAdress = val1 + "-" + val2 + "-" + val3;
+                    if (mac12.Length < 2)
+                        mac12 = "000" + mac12;
+                    if (mac12.Length < 3)
+                        mac12 = "00" + mac12;
+                    if (mac34.Length < 2)
+                        mac34 = "000" + mac34;
+                    if (mac34.Length < 3)
+                        mac34 = "00" + mac34;
+                    if (mac56.Length < 2)
+                        mac56 = "000" + mac56;
+                    if (mac56.Length < 3)
+                        mac56 = "00" + mac56;
+                    strMacAdress = mac12 + "-" + mac34 + "-" + mac56;
                 }
                 return strMacAdress;
             }
@@ -539,8 +528,7 @@ namespace Evritor.CommonServices
                 // The installer is expected directly inside extractPath; the call blocks until the
                 // process exits.
                 string cmdPath = extractPath +"\\"+ idmname;
-                System.Diagnostics.Process p;
-                using (p = new System.Diagnostics.Process())
+                using (var p = new System.Diagnostics.Process())
                 {
                     p.StartInfo.FileName = cmdPath;
                     p.Start();
