@@ -15,7 +15,7 @@ namespace Evritor.CommonServices
     /// </summary>
     public class TftpManager
     {
-        public bool flag = false;
+        public bool transferSucceeded = false;
         private static AutoResetEvent TransferFinishedEvent = new AutoResetEvent(false);
 
         public void PerformTFTPfileUpload(string filepath, string UpgradeType, string ipaddress, string firmwarefilename)
@@ -23,33 +23,33 @@ namespace Evritor.CommonServices
             try
             {
                 TftpClient tclient = new TftpClient(ipaddress);
-                string activeDirectory = string.Empty;
+                string uploadFileName = string.Empty;
 
-                string presentworking = Directory.GetCurrentDirectory();
+                string currentDirectory = Directory.GetCurrentDirectory();
 
                 if (UpgradeType == "firmware")
                 {
                     // The file is copied to a fixed name in the current directory and sent under
                     // that name. An existing copy is overwritten.
-                    File.Copy(Path.Combine(filepath, firmwarefilename), Path.Combine(presentworking, "iap.app"), true);
-                    activeDirectory = "iap.app";
+                    File.Copy(Path.Combine(filepath, firmwarefilename), Path.Combine(currentDirectory, "iap.app"), true);
+                    uploadFileName = "iap.app";
                 }
                 else if (UpgradeType == "device")
                 {
-                    File.Copy(Path.Combine(filepath, firmwarefilename), Path.Combine(presentworking, "epack.app"), true);
-                    activeDirectory = "epack.app";
+                    File.Copy(Path.Combine(filepath, firmwarefilename), Path.Combine(currentDirectory, "epack.app"), true);
+                    uploadFileName = "epack.app";
                 }
 
                 // This check only prints. For an upgrade type other than firmware or device the
                 // name stays empty, the FileStream below throws, and the catch prints the message.
-                if (File.Exists(activeDirectory) == false)
+                if (File.Exists(uploadFileName) == false)
                 {
                     Console.WriteLine("File does not exist");
                 }
 
-                ITftpTransfer transfer = tclient.Upload(activeDirectory);
+                ITftpTransfer transfer = tclient.Upload(uploadFileName);
 
-                StartTransfer(transfer, new FileStream(activeDirectory, FileMode.Open, FileAccess.Read));
+                StartTransfer(transfer, new FileStream(uploadFileName, FileMode.Open, FileAccess.Read));
                 // No timeout: this blocks until OnError or OnFinished signals.
                 TransferFinishedEvent.WaitOne();
                 // wait for the system to be ready for http requests
@@ -75,7 +75,7 @@ namespace Evritor.CommonServices
 
         public void transfer_OnProgress(ITftpTransfer transfer, TftpTransferProgress progress)
         {
-            flag = false;
+            transferSucceeded = false;
             Console.WriteLine("Transfer running. Progress: " + progress);
         }
 
@@ -83,30 +83,29 @@ namespace Evritor.CommonServices
         {
             Console.WriteLine("Transfer failed: " + error);
             
-            flag = false;
+            transferSucceeded = false;
             TransferFinishedEvent.Set();
         }
         public void transfer_OnFinshed(ITftpTransfer transfer)
         {
             Console.WriteLine("Transfer succeeded.");
             
-            flag = true;
+            transferSucceeded = true;
             TransferFinishedEvent.Set();
         }
 
         public bool GetTFTPfileUploadStatus()
         {
-            return flag;
+            return transferSucceeded;
         }
 
         /// <summary>
         /// Up to three attempts, waiting TftpRetryWaitTime seconds after each failure, including
-        /// the last one. The local flag hides the field, which is read through
-        /// GetTFTPfileUploadStatus.
+        /// the last one. Each attempt's result is read through GetTFTPfileUploadStatus.
         /// </summary>
         public bool DoTFTPUpgrade(string extractpath, string upgradetype, string ipaddress, string firmwarefilename)
         {
-            bool flag = false;
+            bool uploaded = false;
             try
             {
                 for (int i = 0; i < 3; i++)
@@ -115,7 +114,7 @@ namespace Evritor.CommonServices
                     Thread.Sleep(250);
                     if (GetTFTPfileUploadStatus() == true)
                     {
-                        flag = true;
+                        uploaded = true;
                         break;
                     }
                     LogManager.WriteMessage("TFTP Upload Failed.retrying...");
@@ -132,7 +131,7 @@ namespace Evritor.CommonServices
                         Thread.Sleep(45000);
                     }
                 }
-                return flag;
+                return uploaded;
             }
             catch (Exception exc)
             {
