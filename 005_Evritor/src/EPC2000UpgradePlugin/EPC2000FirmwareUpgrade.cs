@@ -408,7 +408,7 @@ namespace Evritor.EPC2000UpgradePlugin
             string updateInfo = string.Empty;
             string progressInfo = string.Empty;
 
-            // This path loads only a new configuration. Select and RestoreConfig are refused
+            // This path loads only a new configuration. NONE and RestoreConfig are refused
             // before anything is loaded, because Perform_PreUpgrade saved no clone on this path.
             if (_skipFirmwareUpdateAndLoadCloneFile)
             {
@@ -490,9 +490,8 @@ namespace Evritor.EPC2000UpgradePlugin
                 // the method still unloads and reports success.
                 if (null != _deviceStatus)
                 {
-                    string version = string.Empty;
                     //Formatting device version to major and minor
-                    version = _unPackandVerifyUpgrades.GetFormattedMajorMinorVersion(_deviceStatus.version.device);
+                    string version = _unPackandVerifyUpgrades.GetFormattedMajorMinorVersion(_deviceStatus.version.device);
 
                     if ((!string.IsNullOrEmpty(version)) && (null != _handleUpgradeOptions))
                     {
@@ -634,10 +633,10 @@ namespace Evritor.EPC2000UpgradePlugin
         /// <summary>
         /// To Upgrade the Device, first we need to put the device in Firmware mode and then send Upgrade to the device
         /// </summary>
-        /// <param name="firmwarefilename"></param>
+        /// <param name="devicefilename"></param>
         /// <param name="item"></param>
         /// <returns></returns>
-        private bool Execute_Device(string firmwarefilename, FirmwareUpgradeData item,
+        private bool Execute_Device(string devicefilename, FirmwareUpgradeData item,
             BackgroundWorker worker, UIFirmwareupgradedata uiFirmwareData, bool userClickedBootUpgradeButton)
         {
             try
@@ -667,7 +666,7 @@ namespace Evritor.EPC2000UpgradePlugin
                 updateInfo = "Sending device upgrade to the unit...";
                 UpdateLogInfoAndProgressInfo(updateInfo, updateInfo, 50, 75);
                 LogManager.WriteMessage("Sending the device upgrade to the Instrument...");
-                if (_tftpManager.DoTFTPUpgrade(_extractPath, "device", item.DeviceInfo.IP, firmwarefilename))
+                if (_tftpManager.DoTFTPUpgrade(_extractPath, "device", item.DeviceInfo.IP, devicefilename))
                 {
                     LogManager.WriteMessage("Successfully sent device upgrade to the Instrument");
 
@@ -852,7 +851,7 @@ namespace Evritor.EPC2000UpgradePlugin
             }//else if (item.ConfigOptions == ConfigOptions.UploadNewConfig)
             else
             {
-               // Any other option, such as Select, loads no configuration and just waits 4 s.
+               // Any other option, such as NONE, loads no configuration and just waits 4 s.
                updateInfo = "Reloading the address space completed";
                 UpdateLogInfoAndProgressInfo(updateInfo, updateInfo, 90, 90);
 
