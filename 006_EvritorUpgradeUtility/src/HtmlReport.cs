@@ -33,14 +33,14 @@ namespace Evritor.UpgradeUtility
         // are placed beside the generated HTML file.
         CopyAccessoryFilesToTempFolder(ePackTempDir);
 
-        XslCompiledTransform xslTCommpiled = new XslCompiledTransform();
+        XslCompiledTransform xslTransform = new XslCompiledTransform();
 
-        xslTCommpiled.Load(ePackTempDir + "\\Output.xslt");
+        xslTransform.Load(ePackTempDir + "\\Output.xslt");
 
         string htmlReportFile = ePackTempDir + "\\Evritor_Firmware_Tool_Report.html";
 
         // The fixed file name means each run overwrites the previous report.
-        xslTCommpiled.Transform(tempXmlFile, htmlReportFile);
+        xslTransform.Transform(tempXmlFile, htmlReportFile);
 
         // Launch the HTML report in the shell's default handler.
         Process.Start(new ProcessStartInfo(htmlReportFile) { UseShellExecute = true });

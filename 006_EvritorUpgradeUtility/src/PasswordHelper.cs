@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace Evritor.UpgradeUtility
 {
     /// <summary>
-    /// Password helper class for password box binging
+    /// Password helper class for password box binding
     /// </summary>
     public static class PasswordHelper
     {
@@ -85,7 +85,7 @@ namespace Evritor.UpgradeUtility
                 // looping back here. Re-subscribing afterwards leaves exactly one handler, even
                 // when Attach was never set.
                 passwordBox.PasswordChanged -= PasswordChanged;
-                if (!(bool)GetIsUpdating(passwordBox))
+                if (!GetIsUpdating(passwordBox))
                 {
                     passwordBox.Password = (string)e.NewValue;
                 }
